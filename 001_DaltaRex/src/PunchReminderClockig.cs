@@ -1,0 +1,73 @@
+using Android.Content;
+using Android.App;
+using Android.OS;
+using Android.Widget;
+
+namespace DaltaRex
+{
+	/// <summary>
+	/// Schedules a single punch-reminder notification.
+	/// </summary>
+	public class PunchReminderClockig
+	{
+		Activity _context;
+
+		public PunchReminderClockig (Activity context)
+		{
+			_context = context;
+		}
+
+		/// <summary>
+		/// timeMiliseconds is a delay from now, not a wall-clock time. ElapsedRealtime counts from
+		/// boot and does not wake the device.
+		/// </summary>
+		public void ConfigureAlarm(long timeMiliseconds){
+			
+			var title = "SelmeVik";
+			var body = _context.GetString (Resource.String.pun_reminder_body_message);
+			
+			long when = SystemClock.ElapsedRealtime() + timeMiliseconds;		
+			Intent myIntent = new Intent (_context, typeof (EC_ReminderBroadCast));
+			myIntent.PutExtra ("title", title);
+			myIntent.PutExtra ("message", body);
+			// Request code 0 with UpdateCurrent replaces any earlier pending reminder, so only one
+			// is scheduled at a time.
+			PendingIntent pendingIntent = PendingIntent.GetBroadcast (Android.App.Application.Context, 0, myIntent, PendingIntentFlags.UpdateCurrent);
+			AlarmManager alarmManager = (AlarmManager)Android.App.Application.Context.GetSystemService (Context.AlarmService);
+			alarmManager.Set (AlarmType.ElapsedRealtime, when, pendingIntent);
+		}
+
+		[BroadcastReceiver]
+		private class EC_ReminderBroadCast : BroadcastReceiver
+		{
+			public override void OnReceive(Context context, Intent intent)
+			{
+				string message = intent.GetStringExtra("message");
+				string title = intent.GetStringExtra("title");
+
+				// Tapping the notification starts LoadingActivity in a fresh task with
+				// "ReminderPunch" set.
+				Intent notIntent = new Intent(context, typeof(LoadingActivity));
+				notIntent.SetFlags(ActivityFlags.NewTask | ActivityFlags.ClearTask);
+				notIntent.PutExtra("ReminderPunch", true);
+				PendingIntent pendInt = PendingIntent.GetActivity(context, 0, notIntent, PendingIntentFlags.CancelCurrent);
+
+			    var _notification = new Notification.Builder(context)
+				.SetContentTitle(title)
+				.SetContentText(message)
+				.SetSmallIcon(Resource.Drawable.notification)
+				.SetDefaults(NotificationDefaults.All);
+
+				_notification.SetContentIntent(pendInt);
+
+				var newNotification = _notification.Build();
+				newNotification.Flags |= NotificationFlags.AutoCancel;
+
+				NotificationManager notificationManager = NotificationManager.FromContext(context);
+				// The fixed id makes each reminder replace the previous notification.
+				notificationManager.Notify(1337, newNotification);
+
+			}
+		}
+	}
+}
