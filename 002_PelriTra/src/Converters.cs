@@ -2,7 +2,7 @@ using System;
 
 namespace PelriTra{
 	
-	public class Converters {
+	public static class Converters {
 		
 		/// <summary>
 		/// Always two decimals with the current culture's separator, e.g. 7.5 gives "7.50".
@@ -23,17 +23,17 @@ namespace PelriTra{
 		}
 
 		/// <summary>
-		/// Folds days into hours so long totals are not truncated: 26.5 hours gives "26:30".
-		/// Minutes are not zero-padded, so 8h05m prints "8:5".
+		/// Folds days into hours so long totals are not truncated: 26.5 hours gives "26:30";
+		/// minutes are zero-padded, so 8h05m prints "8:05".
 		/// </summary>
 		public static String TimeSpanToStringHours(System.TimeSpan value) {
             int hours = Convert.ToInt32((value.Days * 24) + value.Hours);
             // The sign is taken from the components, because Math.Abs removes it from the printed
             // numbers.
-            return String.Format("{0}{1}:{2}", (value.Minutes < 0 || value.Hours < 0) ? "-" : String.Empty, Math.Abs(hours), Math.Abs(value.Minutes));
+            return String.Format("{0}{1}:{2:00}", (value.Minutes < 0 || value.Hours < 0) ? "-" : String.Empty, Math.Abs(hours), Math.Abs(value.Minutes));
 		}
 
-        public static String DecimalHoursToString(double hours)
+        public static String DecimalHoursToString(this double hours)
         {
             return TimeSpanToStringHours(TimeSpan.FromHours(hours));
         }
@@ -49,7 +49,7 @@ namespace PelriTra{
         /// The wall-clock fields are relabeled as UTC without shifting, so 09:00 local becomes
         /// 09:00 UTC; the milliseconds are then counted from 1970-01-01 UTC.
         /// </summary>
-        public static Int64 ToMls1970(DateTime date)
+        public static Int64 ToMls1970(this DateTime date)
         {
 
             var dt1970 = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
@@ -72,7 +72,7 @@ namespace PelriTra{
             return date;
         }
 
-        public static DateTime FromMls1970(Int64 mls1970)
+        public static DateTime FromMls1970(this Int64 mls1970)
         {
             return Converters.FromMls1970(mls1970, false);
         }

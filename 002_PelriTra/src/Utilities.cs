@@ -71,18 +71,20 @@ namespace PelriTra
                 }
 
                 /// <summary>
-                /// Non-WebException errors are ignored and leave the flags unchanged. Call
-                /// StartRequest first so flags from an earlier request do not linger.
+                /// Errors other than WebException and HttpRequestException (whose status
+                /// MelroRia.PrintServerError puts in Data) are ignored and leave the flags
+                /// unchanged. Call StartRequest first so flags from an earlier request do not linger.
                 /// </summary>
                 public static void WorkWithResponseException(Exception ex)
                 {
                         var webEx = ex as WebException;
-                        if (webEx != null)
+                        var httpEx = ex as System.Net.Http.HttpRequestException;
+                        if (webEx != null || httpEx != null)
                         {
                                 errorInfo = ex.Message;
                                 // A refused connection is treated as offline, not as a network
                                 // error, and no response is inspected.
-                                if (webEx.Status == WebExceptionStatus.ConnectFailure)
+                                if (webEx != null ? webEx.Status == WebExceptionStatus.ConnectFailure : ex.InnerException is System.Net.Sockets.SocketException)
                                 {
                                         OfflineMode = true;
                                         ErrorOcurred = ErrorTypes.OfflineMode;
@@ -90,10 +92,10 @@ namespace PelriTra
                                 }
                                 // The cast throws if Response is a non-HTTP response type; a null
                                 // response falls through to NetworkError.
-                                var response = ((HttpWebResponse)webEx.Response);
-                                if (response != null)
+                                var response = webEx != null ? ((HttpWebResponse)webEx.Response) : null;
+                                if (response != null || (httpEx != null && httpEx.Data.Contains("StatusCode")))
                                 {
-                                        var statusCode = response.StatusCode;
+                                        var statusCode = response != null ? response.StatusCode : (HttpStatusCode)httpEx.Data["StatusCode"];
                                         if (statusCode == HttpStatusCode.Forbidden || statusCode == HttpStatusCode.Unauthorized)
                                         {
                                                 InvalidToken = true;

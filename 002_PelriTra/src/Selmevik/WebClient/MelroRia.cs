@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using System.Net.Http.Formatting;
 using System.Net.Http.Headers;
 using System.Text;
+using Constants = PelriTra.Constants;
 
 namespace Selmevik.WebClient
 {
@@ -310,14 +311,16 @@ namespace Selmevik.WebClient
                     // CreateURL(String.Empty) builds from it. It stays set to the new server even
                     // when this method then returns false.
                     Utilities.ServerIPAddress = newUrl;
-                    if (servers.Contains(Utilities.CreateURL(String.Empty)))
+                    if (servers.Contains(new Uri(Utilities.CreateURL(String.Empty)).AbsoluteUri))
                     {
                         return false;
                     }
-                    client.BaseAddress = new Uri(Utilities.CreateURL(String.Empty));
-                    // Recurses with the same client, so X-MobileId and either the handshake or
-                    // Basic credentials are sent to the new server unchanged.
-                    if (await PostSendAuthRequestAsync(client))
+                    // A client that has sent a request cannot change its BaseAddress, so a new one
+                    // carries X-MobileId and either the handshake or Basic credentials unchanged.
+                    HttpClient redirected = new HttpClient { BaseAddress = new Uri(Utilities.CreateURL(String.Empty)), Timeout = client.Timeout };
+                    foreach (var h in client.DefaultRequestHeaders)
+                        redirected.DefaultRequestHeaders.TryAddWithoutValidation(h.Key, h.Value);
+                    if (await PostSendAuthRequestAsync(redirected))
                     {
                         if (NewServerFound != null)
                         {
@@ -1167,9 +1170,12 @@ namespace Selmevik.WebClient
         private Exception PrintServerError(HttpResponseMessage res)
         {
             string status = res.StatusCode.ToString();
-            var content = res.Content.ReadAsStringAsync();
+            var content = res.Content.ReadAsStringAsync().Result;
             string request = res.RequestMessage.ToString();
-            return new HttpRequestException(String.Format("MelroRia Server Error: {0}\nStatus Code:{1}\nMessage:{2}\n", status, content, request));
+            var error = new HttpRequestException(String.Format("MelroRia Server Error: {0}\nStatus Code:{1}\nMessage:{2}\n", request, status, content));
+            // Utilities.WorkWithResponseException reads the status from here.
+            error.Data["StatusCode"] = res.StatusCode;
+            return error;
         }
 
         /// <summary>
