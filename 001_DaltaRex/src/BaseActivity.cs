@@ -78,6 +78,7 @@ namespace DaltaRex
 			// Built in the constructor, before OnCreate, so ECPreference gets the activity before
 			// its context is attached.
 			_preference = new ECPreference (this);
+			Selmevik.WebClient.MelroRia.Client.SetExceptionListener (new ECExceptionListener ());
 		}
 
 		public override bool OnOptionsItemSelected(IMenuItem item)
@@ -97,12 +98,12 @@ namespace DaltaRex
 			// Error types not listed here are ignored without any message.
 			switch (errorType)
 			{
-				case PelriTra.ErrorTypes.SESSION_EXPIRED:
+				case PelriTra.ErrorTypes.SessionExpired:
 					SessionExpired ();
 					break;
 
-				case PelriTra.ErrorTypes.NETWORK_DISABLE:
-				case PelriTra.ErrorTypes.HTTP_REQUEST_EXCEPTION:
+				case PelriTra.ErrorTypes.OfflineMode:
+				case PelriTra.ErrorTypes.NetworkError:
 					ShowNoConnectDialog ();
 					break;
 			}
@@ -145,7 +146,7 @@ namespace DaltaRex
 			// The old task goes to the background before the handshake key is cleared, so the new
 			// LoadingActivity starts without it.
 			this.MoveTaskToBack (true);
-			_preference.Remove (ECPreference.keyHandShake);
+			_preference.Remove (PelriTra.DataStorageKeys.HandShake);
 
 			var intent = new Intent (this, typeof(LoadingActivity));
 			intent.AddFlags (ActivityFlags.NewTask | ActivityFlags.ClearTask | ActivityFlags.ClearTop);

@@ -5,7 +5,6 @@ using Android.Content;
 using Android.OS;
 using System.Linq;
 using Android.Views;
-using PelriTra.Services;
 using Android.Widget;
 using PelriTra;
 using DaltaRex.Adapters;
@@ -166,7 +165,7 @@ namespace DaltaRex
                 // e.g. 20 per page and 7 returned stops further paging.
                 LastRowReached = result == null || ((result != null) && result.Count < this.pageSize);
 
-                if(Utilities.ErrorOcurred != ErrorTypes.OK)
+                if(Utilities.ErrorOcurred != ErrorTypes.None)
                 {
                     ShowMessageByErrorType (Utilities.ErrorOcurred);
                 }

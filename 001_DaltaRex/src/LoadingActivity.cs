@@ -7,11 +7,10 @@ using System.Threading.Tasks;
 using Android.Content;
 using Selmevik.WebClient;
 using PelriTra;
-using PelriTra.Services;
 
 namespace DaltaRex
 {
-	[Activity(Icon = "@drawable/ic_icon", MainLauncher=true, Theme = "@style/Theme.Splash", ScreenOrientation = ScreenOrientation.Portrait, NoHistory = true)]
+	[Activity(Icon = "@drawable/ic_icon", MainLauncher=true, Theme = "@style/Theme.Splash", ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait, NoHistory = true)]
 	public class LoadingActivity : BaseActivity 
 
 	{

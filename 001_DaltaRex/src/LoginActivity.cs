@@ -34,8 +34,8 @@ namespace DaltaRex
 			settingsWraper = FindViewById (Resource.Id.frmSettings);
 			// GetString returns an empty string for a missing key, so the first launch shows empty
 			// fields.
-			var company = _preference.GetString (_preference.key.key_company);
-			var userName = _preference.GetString (_preference.key.key_user_name);
+			var company = _preference.GetString (DataStorageKeys.KEY_COMPANY);
+			var userName = _preference.GetString (DataStorageKeys.KEY_USER_NAME);
 			tbCompany = FindViewById<EditText> (Resource.Id.txtCompany);
 			tbUsername = FindViewById<EditText> (Resource.Id.txtUserName);
 			tbPass = FindViewById<EditText> (Resource.Id.txtPass);
@@ -80,18 +80,18 @@ namespace DaltaRex
 							Insights.Identify (string.Format ("{0}_{1}", company, userName), null);
 
 							Utilities.InvalidToken = false;
-							_preference.PutString (_preference.key.key_company, company);
-							_preference.PutString (_preference.key.key_user_name, userName);
+							_preference.PutString (DataStorageKeys.KEY_COMPANY, company);
+							_preference.PutString (DataStorageKeys.KEY_USER_NAME, userName);
 							// The handshake is stored only after a successful sign-in;
 							// Utilities.HandShake is read after PostAutenticateAsync returns.
-							_preference.PutString (_preference.key.key_hand_shake, Utilities.HandShake);
+							_preference.PutString (DataStorageKeys.HandShake, Utilities.HandShake);
 
 							StartActivity (typeof(MainActivity));
 							Finish ();
 						} else {
 							// A specific server error code takes precedence over the
 							// network/offline message and the generic bad-credentials alert.
-							if (Utilities.LoginErrorType != ENLoginError.None) {
+							if (Utilities.LoginErrorType != ENLoginError.none) {
 								RunOnUiThread (() => {
 									var title = GetTitleError (Utilities.LoginErrorType) [0];
 									var msg = GetTitleError (Utilities.LoginErrorType) [1];
@@ -101,7 +101,7 @@ namespace DaltaRex
 							}
 
 							if (Utilities.NetworkFailure || Utilities.OfflineMode) {
-								RunOnUiThread (() => ShowAlert (GetString (Resource.String.loginoffline), GetString (Resource.String.loginofflinetitle)));
+								RunOnUiThread (() => ShowAlert (GetString (Resource.String.loginofflinetitle), GetString (Resource.String.loginoffline)));
 								return;
 							}
 
@@ -138,41 +138,29 @@ namespace DaltaRex
 		}
 
 		/// <summary>
-		/// Returns { title, message } for a login error. Codes not in the switch (including None)
-		/// give two nulls.
+		/// Returns { title, message } for a login error. Every code Utilities.GetLoginErrorType gives
+		/// has a case; only none gives two nulls.
 		/// </summary>
 		string[] GetTitleError(ENLoginError loginErrorType){
 			var data = new string[2];
 			switch (loginErrorType) {
-			case ENLoginError.SERVICE_NOT_AVAILABLE:
-				data [0] = GetString (Resource.String.login_error_title_service_not_available);
-				data [1] = GetString (Resource.String.login_error_message_service_not_available);
-				break;
-			case ENLoginError.UNKNOWN_COMPANY:
+			case ENLoginError.user_not_exist:
 				data [0] = GetString (Resource.String.login_error_title_unknown_company);
 				data [1] = GetString (Resource.String.login_error_message_unknown_company);
 				break;
-			case ENLoginError.ALREADY_PUNCHED_IN:
-				data [0] = GetString (Resource.String.login_error_title_already_punched_in);
-				data [1] = GetString (Resource.String.login_error_message_already_punched_in);
+			case ENLoginError.invalid_credentials:
+				data [0] = GetString (Resource.String.invalid_credentials);
+				data [1] = GetString (Resource.String.invalid_credentials_ask);
 				break;
-			case ENLoginError.NOT_PUNCHED_IN:
-				data [0] = GetString (Resource.String.login_error_title_not_punched_in);
-				data [1] = GetString (Resource.String.login_error_message_not_punched_in);
-				break;
-			case ENLoginError.CANT_GET_ECCONFIG:
-				data [0] = GetString (Resource.String.login_error_title_cant_get_eccheck);	
-				data [1] = GetString (Resource.String.login_error_message_cant_get_eccheck);
-				break;
-			case ENLoginError.MAX_LOGIN_ATTEMPT:
-				data [0] = GetString (Resource.String.login_error_title_max_login_attempt);	
-				data [1] = GetString (Resource.String.login_error_message_max_login_attempt);
-				break;
-			case ENLoginError.USER_CANT_USE_ECMOBILE:
+			case ENLoginError.user_is_not_employee:
+			case ENLoginError.invalid_permissions:
 				data [0] = GetString (Resource.String.login_error_title_user_cant_use_ec_mobile);	
 				data [1] = GetString (Resource.String.login_error_message_user_cant_use_ec_mobile);
 				break;
-			case ENLoginError.ACCESS_DENIED:
+			case ENLoginError.unauthorized:
+			case ENLoginError.user_not_confirmed:
+			case ENLoginError.user_inactive:
+			case ENLoginError.invalid_imei:
 				data [0] = GetString (Resource.String.login_error_title_access_denied);
 				data [1] = GetString (Resource.String.login_error_message_access_denied);
 				break;
@@ -273,13 +261,13 @@ namespace DaltaRex
 		{
 			if (settingsWraper.Visibility == ViewStates.Visible) {
 				settingsWraper.Visibility = ViewStates.Gone;
-				if (_preference.GetBoolean (_preference.key.IsSelfHosted)){
-					var serverIp = _preference.GetString(_preference.key.ServerIP);
+				if (_preference.GetBoolean (DataStorageKeys.PREF_KEY_IS_SELF_HOSTED)){
+					var serverIp = _preference.GetString(DataStorageKeys.PREF_KEY_SERVER_IP);
 					if(string.IsNullOrEmpty(serverIp)) {
 						serverIp = Utilities.ServerIPAddress;
-						_preference.PutString(_preference.key.ServerIP, serverIp);
+						_preference.PutString(DataStorageKeys.PREF_KEY_SERVER_IP, serverIp);
 					}
-					Utilities.ServerIPAddress = serverIp;
+					Utilities.ServerIPAddress = serverIp.StartsWith("http", StringComparison.Ordinal) ? serverIp : string.Format("https://{0}", serverIp);
 				}
 			} else {
 				base.OnBackPressed ();

@@ -11,6 +11,10 @@ namespace DaltaRex
 	public class PunchReminderClockig
 	{
 		Activity _context;
+		/// <summary>
+		/// The extra the notification sets on LoadingActivity's intent.
+		/// </summary>
+		protected string reminderExtra = "ReminderPunch";
 
 		public PunchReminderClockig (Activity context)
 		{
@@ -30,6 +34,7 @@ namespace DaltaRex
 			Intent myIntent = new Intent (_context, typeof (EC_ReminderBroadCast));
 			myIntent.PutExtra ("title", title);
 			myIntent.PutExtra ("message", body);
+			myIntent.PutExtra ("reminder", reminderExtra);
 			// Request code 0 with UpdateCurrent replaces any earlier pending reminder, so only one
 			// is scheduled at a time.
 			PendingIntent pendingIntent = PendingIntent.GetBroadcast (Android.App.Application.Context, 0, myIntent, PendingIntentFlags.UpdateCurrent);
@@ -45,11 +50,11 @@ namespace DaltaRex
 				string message = intent.GetStringExtra("message");
 				string title = intent.GetStringExtra("title");
 
-				// Tapping the notification starts LoadingActivity in a fresh task with
-				// "ReminderPunch" set.
+				// Tapping the notification starts LoadingActivity in a fresh task with the
+				// reminder's extra set.
 				Intent notIntent = new Intent(context, typeof(LoadingActivity));
 				notIntent.SetFlags(ActivityFlags.NewTask | ActivityFlags.ClearTask);
-				notIntent.PutExtra("ReminderPunch", true);
+				notIntent.PutExtra(intent.GetStringExtra("reminder"), true);
 				PendingIntent pendInt = PendingIntent.GetActivity(context, 0, notIntent, PendingIntentFlags.CancelCurrent);
 
 			    var _notification = new Notification.Builder(context)

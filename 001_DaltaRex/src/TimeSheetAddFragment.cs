@@ -13,7 +13,6 @@ using PelriTra.DataProviders;
 using Android.Graphics.Drawables;
 using Android.Graphics;
 using Android.Support.V4.Content;
-using ECPie;
 using Selmevik.WebClient;
 using Newtonsoft.Json;
 

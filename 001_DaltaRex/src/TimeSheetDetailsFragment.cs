@@ -53,7 +53,7 @@ namespace DaltaRex
             // The role comes from the stored preference. The controller takes the role, position
             // and employee id once, here, so later changes to these fields do not reach it.
             bool isAdminUser = this._preference.GetBoolean("pref_key_is_administrator");
-            _enumUserRole = isAdminUser ? ENUserRole.Manager : ENUserRole.Regular;
+            _enumUserRole = isAdminUser ? ENUserRole.Admin : ENUserRole.Employee;
             _timeSheetController = new TimeSheetController(_enumUserRole, _currentPos, _employeeID);
             _timeSheetController.EmailBodyTemplate = GetString(Resource.String.timesheet_mail_tamplate_body);
             _timeSheetController.EmailSubjetTemplate = GetString(Resource.String.timesheet_mail_tamplate_title);
@@ -245,28 +245,28 @@ namespace DaltaRex
             else if (this._timeSheetController.CanShowOptions())
             {
                 inflater.Inflate(Resource.Menu.menu_timesheetdetails, menu);
-                if (!_timeSheetController.ShowButtonFor(ButtonType.Submit))
+                if (!_timeSheetController.ShowButtonFor(ButtonType.btnReviewEmployee))
                 { menu.RemoveItem(Resource.Id.timesheetDetails_menu_submit); }
 
-                if (!_timeSheetController.ShowButtonFor(ButtonType.Approve))
+                if (!_timeSheetController.ShowButtonFor(ButtonType.btnApproveEmployee))
                 { menu.RemoveItem(Resource.Id.timesheetDetails_menu_approve); }
 
-                if (!_timeSheetController.ShowButtonFor(ButtonType.Reject))
+                if (!_timeSheetController.ShowButtonFor(ButtonType.btnDisapproveEmployee))
                 { menu.RemoveItem(Resource.Id.timesheetDetails_menu_refuse); }
 
-                if (!_timeSheetController.ShowButtonFor(ButtonType.RemoveApprove))
+                if (!_timeSheetController.ShowButtonFor(ButtonType.btnUndoEmployee))
                 { menu.RemoveItem(Resource.Id.timesheetDetails_menu_remove); }
 
-                if (!_timeSheetController.ShowButtonFor(ButtonType.ManagerApprovePostingsAndSetPeriodToCurrentManager))
+                if (!_timeSheetController.ShowButtonFor(ButtonType.btnReviewAdmin))
                 { menu.RemoveItem(Resource.Id.timesheetDetails_menu_approve_manager); }
 
-                if (!_timeSheetController.ShowButtonFor(ButtonType.ManagerRecall))
+                if (!_timeSheetController.ShowButtonFor(ButtonType.btnApproveAdmin))
                 { menu.RemoveItem(Resource.Id.timesheetDetails_menu_remove_manager); }
 
-                if (!_timeSheetController.ShowButtonFor(ButtonType.ManagerSendBackToEmployee))
+                if (!_timeSheetController.ShowButtonFor(ButtonType.btnDisapproveAdmin))
                 { menu.RemoveItem(Resource.Id.timesheetDetails_menu_refuse_manager); }
 
-                if (!_timeSheetController.ShowButtonFor(ButtonType.ManagerRemoveApprove))
+                if (!_timeSheetController.ShowButtonFor(ButtonType.btnUndoAdmin))
                 { menu.RemoveItem(Resource.Id.timesheetDetails_menu_remove_approve_manager); }
 
                 // Add follows the same rule as editing an entry, so a locked timesheet offers no
@@ -290,13 +290,13 @@ namespace DaltaRex
                     // while the change completes in the background.
                     MyActivity.RunOnUiThread(async () =>
                     {
-                        await ChangeTimecardStatus(ENTimecardStatus.Submitted);
+                        await ChangeTimecardStatus(ENTimecardStatus.Reviewed);
                     });
                     break;
                 case Resource.Id.timesheetDetails_menu_approve:
                     MyActivity.RunOnUiThread(async () =>
                     {
-                        await ChangeTimecardStatus(ENTimecardStatus.Approved);
+                        await ChangeTimecardStatus(ENTimecardStatus.ApprovedByEmployee);
                     });
                     break;
                 case Resource.Id.timesheetDetails_menu_refuse:
@@ -306,47 +306,47 @@ namespace DaltaRex
                     EditText notesSubmitted = new EditText(Context);
                     ShowMessage(Resource.String.TimeSheetDetails_Locked_Reason, editView: notesSubmitted, callBack: async (a, b) =>
                      {
-                         await ChangeTimecardStatus(ENTimecardStatus.Rejected, notesSubmitted.Text);
+                         await ChangeTimecardStatus(ENTimecardStatus.DisapprovedByEmployee, notesSubmitted.Text);
                      });
                     break;
                 case Resource.Id.timesheetDetails_menu_remove:
                     MyActivity.RunOnUiThread(async () =>
                     {
-                        await ChangeTimecardStatus(ENTimecardStatus.ApprovalRemoved);
+                        await ChangeTimecardStatus(ENTimecardStatus.None);
                     });
                     break;
                 case Android.Resource.Id.Home:
                     MyActivity.OnBackPressed();
                     break;
-                // The manager approve item sends the same Submitted code as the employee submit
+                // The manager approve item sends the same Reviewed code as the employee submit
                 // item.
                 case Resource.Id.timesheetDetails_menu_approve_manager:
                     MyActivity.RunOnUiThread(async () =>
                     {
-                        await ChangeTimecardStatus(ENTimecardStatus.Submitted);
+                        await ChangeTimecardStatus(ENTimecardStatus.Reviewed);
                     });
                     break;
-                // The manager recall item sends Recalled.
+                // The manager recall item sends ApprovedByManager.
                 case Resource.Id.timesheetDetails_menu_remove_manager:
                     MyActivity.RunOnUiThread(async () =>
                     {
-                        await ChangeTimecardStatus(ENTimecardStatus.Recalled);
+                        await ChangeTimecardStatus(ENTimecardStatus.ApprovedByManager);
                     });
                     break;
                 case Resource.Id.timesheetDetails_menu_refuse_manager:
                     EditText notesRejected = new EditText(Context);
                     ShowMessage(Resource.String.TimeSheetDetails_Locked_Reason, editView: notesRejected, callBack: async (a, b) =>
                     {
-                        await ChangeTimecardStatus(ENTimecardStatus.SentBackToEmployee, notesRejected.Text);
+                        await ChangeTimecardStatus(ENTimecardStatus.DisapprovedByManager, notesRejected.Text);
 
                     });
                     break;
-                // The manager remove-approval item sends the same ApprovalRemoved code as the
+                // The manager remove-approval item sends the same None (undo) code as the
                 // employee item.
                 case Resource.Id.timesheetDetails_menu_remove_approve_manager:
                     MyActivity.RunOnUiThread(async () =>
                     {
-                        await ChangeTimecardStatus(ENTimecardStatus.ApprovalRemoved);
+                        await ChangeTimecardStatus(ENTimecardStatus.None);
                     });
                     break;
                 case Resource.Id.timesheetDetails_menu_add:
@@ -383,7 +383,7 @@ namespace DaltaRex
                 {
                     // A message is shown only when an error type was recorded. Otherwise a failed
                     // change stays silent apart from the status message below.
-                    if (Utilities.ErrorOcurred != PelriTra.ErrorTypes.Null)
+                    if (Utilities.ErrorOcurred != PelriTra.ErrorTypes.None)
                         this.MyActivity.ShowMessageByErrorType(Utilities.ErrorOcurred);
                 }
 
@@ -409,10 +409,10 @@ namespace DaltaRex
             }
 
             var canEdit = true;
-            if (this._timeSheetController._timeSheetContainer.EnumTimercadStatus != ENTimecardStatus.NotSubmitted)
+            if (this._timeSheetController._timeSheetContainer.EnumTimercadStatus != ENTimecardStatus.Pending)
             {
                 canEdit = false;
-                // A timesheet that is no longer NotSubmitted stays editable only when the user may
+                // A timesheet that is no longer Pending stays editable only when the user may
                 // post entries and _currentPos is above zero.
                 if (Globals.LoggedInUserData.TimeSheetAllowPostEntries && _currentPos > 0)
                 {
@@ -429,7 +429,7 @@ namespace DaltaRex
 
             // Checked last so it overrides any earlier true: a manager also needs the container's
             // ManagerCanEditTimeSheet flag.
-            if (_timeSheetController._enumUserRole == ENUserRole.Manager && !_timeSheetController._timeSheetContainer.ManagerCanEditTimeSheet)
+            if (_timeSheetController._enumUserRole == ENUserRole.Admin && !_timeSheetController._timeSheetContainer.ManagerCanEditTimeSheet)
             {
                 canEdit = false;
             }

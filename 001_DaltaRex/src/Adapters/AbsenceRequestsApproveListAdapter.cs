@@ -7,7 +7,6 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using PelriTra;
-using System.ExceptionManagement.Monodroid;
 
 namespace DaltaRex.Adapters
 {

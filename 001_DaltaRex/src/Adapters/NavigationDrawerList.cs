@@ -9,11 +9,8 @@ using Android.Widget;
 using Android.Graphics;
 
 using DaltaRex.Fragments;
-using System.ExceptionManagement.Monodroid;
-using PelriTra.ECMessages;
 using PelriTra;
 using Android.Support.V4.App;
-using PelriTra.Views;
 
 namespace DaltaRex.Adapters
 {

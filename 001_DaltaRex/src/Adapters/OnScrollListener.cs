@@ -7,9 +7,7 @@ using Android.Views;
 using Android.Widget;
 
 using PelriTra;
-using PelriTra.ECMessages;
 
-using System.ExceptionManagement.Monodroid;
  
 namespace DaltaRex.Adapters
 {

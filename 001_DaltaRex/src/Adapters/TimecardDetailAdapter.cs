@@ -124,19 +124,19 @@ namespace DaltaRex.Adapters
                                 timeType = _context.GetString(Resource.String.AbsenceVacation).Trim(':');
                                 break;
                             }
-                        case AbsenceTypeEnum.Well:
+                        case AbsenceTypeEnum.Sick:
                             {
                                 tviIn.Text = _context.GetString(Resource.String.Absence);
                                 timeType = _context.GetString(Resource.String.AbsenceSick).Trim(':');
                                 break;
                             }
-                        case AbsenceTypeEnum.Bereavement:
+                        case AbsenceTypeEnum.Personal:
                             {
                                 tviIn.Text = _context.GetString(Resource.String.Absence);
                                 timeType = _context.GetString(Resource.String.AbsenceBereavement).Trim(':');
                                 break;
                             }
-                        case AbsenceTypeEnum.HolidayPaid:
+                        case AbsenceTypeEnum.Holiday:
                             {
                                 tviIn.Text = _context.GetString(Resource.String.Absence);
                                 timeType = _context.GetString(Resource.String.AbsenceHoliday).Trim(':');
@@ -144,14 +144,14 @@ namespace DaltaRex.Adapters
                             }
                         // A clocking fine has no time type and no totals row, unless a later log
                         // in the shift sets the flag again.
-                        case AbsenceTypeEnum.ClockingFine:
+                        case AbsenceTypeEnum.Other:
                             {
                                 tviIn.Text = _context.GetString(Resource.String.ClockingFine);
                                 timeType = string.Empty;
                                 rowHasTotalTextView = false;
                                 break;
                             }
-                        case AbsenceTypeEnum.Leave:
+                        case AbsenceTypeEnum.Absence:
                             {
                                 tviIn.Text = _context.GetString(Resource.String.Absence);
                                 timeType = _context.GetString(Resource.String.AbsenceHoliday).Trim(':');

@@ -9,7 +9,6 @@ using Android.Widget;
 using PelriTra;
 
 using Android.Graphics;
-using System.ExceptionManagement.Monodroid;
 
 namespace DaltaRex.Adapters
 {

@@ -10,7 +10,6 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using System.Threading.Tasks;
-using DaltaRex.Files;
 using Android.Graphics;
 using Android.Support.V7.App;
 using Selmevik.WebClient;

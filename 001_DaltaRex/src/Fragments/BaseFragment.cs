@@ -9,7 +9,6 @@ using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
 using System.Threading.Tasks;
-using DaltaRex.Files;
 using Android.Support.V4.View;
 
 namespace DaltaRex.Fragments
@@ -164,6 +163,14 @@ namespace DaltaRex.Fragments
         public void ShowMessage(int title, int? yesTxt, EventHandler<DialogClickEventArgs> evYes, int? noText, EventHandler<DialogClickEventArgs> evNo, Android.Views.View view)
         {
             MyActivity.ShowMessage(title, yesTxt, evYes, noText, evNo, view);
+        }
+
+        /// <summary>
+        /// A dialog with editView under the title; OK runs callBack, Cancel only closes it.
+        /// </summary>
+        public void ShowMessage(int title, Android.Views.View editView, EventHandler<DialogClickEventArgs> callBack)
+        {
+            MyActivity.ShowMessage(title, null, callBack, null, null, editView);
         }
 
         public void ShowMessage(int? title, int message, int? yesText, EventHandler<DialogClickEventArgs> evYes, int? noText, EventHandler<DialogClickEventArgs> evNo)

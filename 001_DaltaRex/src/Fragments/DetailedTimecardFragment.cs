@@ -50,8 +50,8 @@ namespace DaltaRex.Fragments
             lvTimecardsDetails.ItemClick += ShowEditTimecard;
 
             Boolean isAdmin = _preference.GetBoolean ("pref_key_is_administrator");
-            // Administrators act as supervisors; everyone else is treated as an employee.
-            _enumUserRole = (isAdmin) ? ENUserRole.Supervisor : ENUserRole.Employee;
+            // Administrators take the Admin role; everyone else is treated as an employee.
+            _enumUserRole = (isAdmin) ? ENUserRole.Admin : ENUserRole.Employee;
 
             _timecardController = new TimecardController (_enumUserRole, _period, _employeeID);
 
@@ -75,9 +75,9 @@ namespace DaltaRex.Fragments
                 return;
 
             ShiftRowVM row = _timecardController.timecard.Shifts[e.Position];
-            // Only non-absence rows of a scheduled timecard open the editor; the first log of the
+            // Only non-absence rows of a pending timecard open the editor; the first log of the
             // row decides whether it is an absence.
-            if (!row.Logs [0].Absence && _timecardController.timecard.EnumTimercadStatus == ENTimecardStatus.Scheduled) {
+            if (!row.Logs [0].Absence && _timecardController.timecard.EnumTimercadStatus == ENTimecardStatus.Pending) {
                 ECExceptionManager.ECSetBackgroundColorClick (e);
                 MyActivity.ShowFragment(new DetailedTimecardEditFragment(row,_employeeID,_period, _employeeName));
             }
@@ -104,30 +104,30 @@ namespace DaltaRex.Fragments
             if (_timecardController.CanShowOptions ()) {
                 inflater.Inflate (Resource.Menu.menu_timecard, menu);
 
-                if (!_timecardController.ShowButtonFor (TimecardController.ButtonType.Go_In))
+                if (!_timecardController.ShowButtonFor (TimecardController.ButtonType.btnReviewEmployee))
                     menu.RemoveItem (Resource.Id.item_go_in);
 
-                if (!_timecardController.ShowButtonFor (TimecardController.ButtonType.Go_Out))
+                if (!_timecardController.ShowButtonFor (TimecardController.ButtonType.btnApproveEmployee))
                     menu.RemoveItem (Resource.Id.item_go_out);
 
-                if (!_timecardController.ShowButtonFor (TimecardController.ButtonType.Reject))
+                if (!_timecardController.ShowButtonFor (TimecardController.ButtonType.btnDisapproveEmployee))
                     menu.RemoveItem (Resource.Id.item_reject);
 
-                if (!_timecardController.ShowButtonFor (TimecardController.ButtonType.ClearApproval))
+                if (!_timecardController.ShowButtonFor (TimecardController.ButtonType.btnUndoEmployee))
                     menu.RemoveItem (Resource.Id.item_clear_approval);
 
 
-                if (!_timecardController.ShowButtonFor (TimecardController.ButtonType.Break_Out))
+                if (!_timecardController.ShowButtonFor (TimecardController.ButtonType.btnReviewAdmin))
                     menu.RemoveItem (Resource.Id.item_break_out);
 
-                if (!_timecardController.ShowButtonFor (TimecardController.ButtonType.Approve))
+                if (!_timecardController.ShowButtonFor (TimecardController.ButtonType.btnApproveAdmin))
                     menu.RemoveItem (Resource.Id.item_approve);
 
 
-                if (!_timecardController.ShowButtonFor (TimecardController.ButtonType.Respond))
+                if (!_timecardController.ShowButtonFor (TimecardController.ButtonType.btnDisapproveAdmin))
                     menu.RemoveItem (Resource.Id.item_respond);
 
-                if (!_timecardController.ShowButtonFor (TimecardController.ButtonType.Break_In))
+                if (!_timecardController.ShowButtonFor (TimecardController.ButtonType.btnUndoAdmin))
                     menu.RemoveItem (Resource.Id.item_break_in);
             }
 
@@ -137,24 +137,24 @@ namespace DaltaRex.Fragments
         public override bool OnOptionsItemSelected (IMenuItem item){
 			switch (item.ItemId) {
 				case Resource.Id.item_go_in:
-					// With an out-of-shift entry, clocking in needs confirmation first.
+					// With an out-of-shift entry, reviewing needs confirmation first.
 					if (!_timecardController.HasOutOfShift)
 					{
 						MyActivity.RunOnUiThread(async() =>{
-							await ChangeTimecardStatus (ENTimecardStatus.Clocked_In, null);}
+							await ChangeTimecardStatus (ENTimecardStatus.Reviewed, null);}
 						);
 					} else {
 						MyActivity.RunOnUiThread(()=>{
 							this.ShowMessage(Resource.String.dialog_ok_negative_title, 
 								Resource.String.dialog_ok_negative_message, null, async (sender, e) => {
-									await ChangeTimecardStatus (ENTimecardStatus.Clocked_In, null);});
+									await ChangeTimecardStatus (ENTimecardStatus.Reviewed, null);});
 						});
 					}
 				break;
 
 				case Resource.Id.item_go_out:
 					MyActivity.RunOnUiThread(async () => {
-						await ChangeTimecardStatus(ENTimecardStatus.Clocked_Out); 
+						await ChangeTimecardStatus(ENTimecardStatus.ApprovedByEmployee); 
 					}
 				);
 				break;
@@ -164,13 +164,13 @@ namespace DaltaRex.Fragments
 				case Resource.Id.item_reject:
                 EditText tex = new EditText (this.Context);
                 ShowMessage (Resource.String.statu_disapprove_message, null, async (sender, e) => {
-                    await ChangeTimecardStatus (ENTimecardStatus.Rejected, tex.Text);
+                    await ChangeTimecardStatus (ENTimecardStatus.DisapprovedByEmployee, tex.Text);
                 }, null, null, tex);
 				break;
 
 				case Resource.Id.item_clear_approval:
 					MyActivity.RunOnUiThread(async () => {
-							await ChangeTimecardStatus(ENTimecardStatus.Clear_Approval); 
+							await ChangeTimecardStatus(ENTimecardStatus.None); 
 						}
 					);
 				break;
@@ -184,13 +184,13 @@ namespace DaltaRex.Fragments
 					if (!_timecardController.HasOutOfShift)
 					{
 						MyActivity.RunOnUiThread(async() =>{
-                            await ChangeTimecardStatus (ENTimecardStatus.Clocked_In, null);}
+                            await ChangeTimecardStatus (ENTimecardStatus.Reviewed, null);}
 						);
 					} else {
 						MyActivity.RunOnUiThread(()=>{
 							this.ShowMessage(Resource.String.dialog_ok_negative_title, 
 								Resource.String.dialog_ok_negative_message, null, async (sender, e) => {
-                                    await ChangeTimecardStatus (ENTimecardStatus.Clocked_In, null);});
+                                    await ChangeTimecardStatus (ENTimecardStatus.Reviewed, null);});
 						});
 					}
 				}
@@ -198,37 +198,37 @@ namespace DaltaRex.Fragments
 
 				case Resource.Id.item_approve:
 				{
-					// Approving a scheduled timecard that has an out-of-shift entry needs
+					// Approving a pending timecard that has an out-of-shift entry needs
 					// confirmation first.
-					if (_timecardController.HasOutOfShift && _timecardController.timecard.EnumTimercadStatus == ENTimecardStatus.Scheduled)
+					if (_timecardController.HasOutOfShift && _timecardController.timecard.EnumTimercadStatus == ENTimecardStatus.Pending)
 					{
 						MyActivity.RunOnUiThread(()=>{
                             this.ShowMessage(Resource.String.dialog_ok_negative_title, 
                                 Resource.String.dialog_ok_negative_message, null, async (sender, e) => {
-                                    await ChangeTimecardStatus (ENTimecardStatus.Approved);});
+                                    await ChangeTimecardStatus (ENTimecardStatus.ApprovedByManager);});
 						});
 					}
 					else 
 					{
 						MyActivity.RunOnUiThread(async() =>{
-                            await ChangeTimecardStatus (ENTimecardStatus.Approved);}
+                            await ChangeTimecardStatus (ENTimecardStatus.ApprovedByManager);}
 						);
 					}
 
 				}
 				break;
 
-				// The reply text is sent as notes with the move to pending approval.
+				// The reply text is sent as notes with the manager's disapproval.
 				case Resource.Id.item_respond:
                 EditText tex2 = new EditText (this.Context);
                 ShowMessage (Resource.String.statu_disapprove_message, null, async (sender, e) => {
-                    await ChangeTimecardStatus (ENTimecardStatus.Pending_For_Approval, tex2.Text);
+                    await ChangeTimecardStatus (ENTimecardStatus.DisapprovedByManager, tex2.Text);
                 }, null, null, tex2);
 				break;
 
 				case Resource.Id.item_break_in:
 					MyActivity.RunOnUiThread(async () => {
-                        await ChangeTimecardStatus (ENTimecardStatus.Clear_Approval); }
+                        await ChangeTimecardStatus (ENTimecardStatus.None); }
 					);
 				break;
 			}
@@ -261,9 +261,8 @@ namespace DaltaRex.Fragments
                 }
                 else
                 {
-                    // Errors of type sooner_data are not shown to the user; any other failure
-                    // shows a message for its type.
-                    if (Utilities.ErrorOcurred != ErrorTypes.sooner_data)
+                    // Only a recorded error shows a message, one for its type.
+                    if (Utilities.ErrorOcurred != ErrorTypes.None)
                         MyActivity.ShowMessageByErrorType (Utilities.ErrorOcurred);
                 }
 
@@ -288,7 +287,7 @@ namespace DaltaRex.Fragments
                 }
                 else
                 {
-                    if (Utilities.ErrorOcurred != ErrorTypes.sooner_data)
+                    if (Utilities.ErrorOcurred != ErrorTypes.None)
                         MyActivity.ShowMessageByErrorType(Utilities.ErrorOcurred);
                 }//end else
             }

@@ -17,7 +17,6 @@ using Android.Net;
 using Selmevik.WebClient;
 using Android.Graphics;
 using PelriTra;
-using PelriTra.Custom;
 using System.Threading.Tasks;
 using Android.Locations;
 using Android.Gms.Maps;
@@ -310,7 +309,7 @@ namespace DaltaRex.Fragments
             _timeCard = tcTotals;
             // The error is read from shared static state after the call, so it reflects whatever
             // request set it most recently.
-            if (Utilities.ErrorOcurred != ErrorTypes.Not_Error)
+            if (Utilities.ErrorOcurred != ErrorTypes.None)
             {
                 (this.Activity as BaseActivity).ShowMessageByErrorType(Utilities.ErrorOcurred);
             }

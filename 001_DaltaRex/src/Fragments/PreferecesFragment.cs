@@ -26,11 +26,11 @@ namespace DaltaRex.Fragments
 		void ConfPunchReminder(View _view){
 
 			Switch switchPunchReminder = _view.FindViewById<Switch>(Resource.Id.switchPunchReminder);		
-			switchPunchReminder.Checked = _preference.GetBoolean(_preference.key.IsPunchReminder);
+			switchPunchReminder.Checked = _preference.GetBoolean(PelriTra.DataStorageKeys.PUNC_REMINDER);
 
 			// Each toggle writes to preferences straight away; there is no save step.
 			switchPunchReminder.CheckedChange+= (object sender, CompoundButton.CheckedChangeEventArgs e) => {
-				_preference.PutBoolean(_preference.key.IsPunchReminder, e.IsChecked);
+				_preference.PutBoolean(PelriTra.DataStorageKeys.PUNC_REMINDER, e.IsChecked);
 			};
 		}
 

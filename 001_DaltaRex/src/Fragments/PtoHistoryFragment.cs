@@ -13,7 +13,6 @@ using Android.Support.V4.App;
 using Selmevik.WebClient;
 using PelriTra;
 
-using DaltaRex.ViewHolders;
 using DaltaRex.Adapters;
 
 namespace DaltaRex.Fragments
@@ -54,7 +53,7 @@ namespace DaltaRex.Fragments
         }
         else
         {
-          if (PelriTra.Utilities.ErrorOcurred != ErrorTypes.NoError)
+          if (PelriTra.Utilities.ErrorOcurred != ErrorTypes.None)
             (this.Activity as BaseActivity).ShowMessageByErrorType(PelriTra.Utilities.ErrorOcurred);
         }
       }

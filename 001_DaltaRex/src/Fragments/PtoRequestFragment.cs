@@ -14,7 +14,6 @@ using Android.Webkit;
 using Android.Widget;
 using Selmevik.WebClient;
 using PelriTra;
-using PelriTra.Communication;
 using DaltaRex.Adapters;
 using System.Threading.Tasks;
 
@@ -424,7 +423,7 @@ namespace DaltaRex.Fragments
                 {
                     // Lost-connection errors are not shown here. Every other recorded error gets a
                     // message.
-                    if (PelriTra.Utilities.ErrorOcurred != ErrorTypes.NoInternetConnection)
+                    if (PelriTra.Utilities.ErrorOcurred != ErrorTypes.OfflineMode)
                     {
                         (Activity as BaseActivity).ShowMessageByErrorType(PelriTra.Utilities.ErrorOcurred);
                     }

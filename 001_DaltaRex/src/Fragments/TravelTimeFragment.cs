@@ -148,6 +148,13 @@ namespace DaltaRex.Fragments
         {
             try
             {
+                // A user who must punch with a photo takes it first; the next hold sends it.
+                if (Globals.LoggedInUserData.PunchRequiereUserPicture && Utilities.PunchUserPicture == null)
+                {
+                    this.MyActivity.ShowFragment(new Camera2BasicFragment());
+                    return;
+                }
+
                 if (this.Info == null)
                 {
                     await this.LoadData();
@@ -192,6 +199,9 @@ namespace DaltaRex.Fragments
                     punch.GeolocationID = 0;
                     punch.Note = note;
                     punch.IsIn = this.Info.IsIn;
+                    // Each photo goes with one punch only.
+                    punch.UserPicture = Utilities.PunchUserPicture;
+                    Utilities.PunchUserPicture = null;
 
                     GeolocationFromServer = await Selmevik.WebClient.MelroRia.Client.PostSendPunchAsync(punch);
 
@@ -249,7 +259,7 @@ namespace DaltaRex.Fragments
                 }
                 else
                 {
-                    if (Utilities.ErrorOcurred != ErrorTypes.notSpecified)
+                    if (Utilities.ErrorOcurred != ErrorTypes.None)
                     {
                         this.MyActivity.ShowMessageByErrorType(Utilities.ErrorOcurred);
                         return;
@@ -372,7 +382,7 @@ namespace DaltaRex.Fragments
                 else
                 {
                     //there is a bad unclose sesion or acount locked
-                    if (Utilities.ErrorOcurred != PelriTra.ErrorTypes.notSpecified)
+                    if (Utilities.ErrorOcurred != PelriTra.ErrorTypes.None)
                         ((BaseActivity)Activity).ShowMessageByErrorType(PelriTra.Utilities.ErrorOcurred);
 
                     // When no server info is available, the device clock is shown instead so the

@@ -12,7 +12,6 @@ using Android.Views;
 using Android.Widget;
 using Selmevik.WebClient;
 using PelriTra;
-using PelriTra.Communication;
 using DaltaRex.Adapters;
 using System.Threading.Tasks;
 
@@ -65,7 +64,7 @@ namespace DaltaRex.Fragments
         {
             DateTime dt = DateTime.Now;
             DateTime dateTo = dt;
-            dt = Utilities.CalculateWeeks(pos, dt, ref dateTo);
+            dt = Utilities.CalculateWeeks(pos, dt, out dateTo);
 
             MyActivity.SupportActionBar.Title = String.Format("{0:MMM dd} - {1:MMM dd}", dt, dateTo);
 
@@ -80,20 +79,20 @@ namespace DaltaRex.Fragments
         }
 
         /// <summary>
-        /// "Next" lowers the position and "Back" raises it. This follows from the offset direction
-        /// that CalculateWeeks uses.
+        /// "Next" raises the position and "Back" lowers it: position minus 250 is the week offset
+        /// that CalculateWeeks uses, and a positive offset is a later week.
         /// </summary>
         public override bool OnOptionsItemSelected(Android.Views.IMenuItem item)
         {
             if (item.ItemId == Resource.Id.WeeklyScheduleNext)
             {
-                currentPos--;
+                currentPos++;
                 viewPager.SetCurrentItem(currentPos, true);
 
             }
             else if (item.ItemId == Resource.Id.WeeklyScheduleBack)
             {
-                currentPos++;
+                currentPos--;
                 viewPager.SetCurrentItem(currentPos, true);
             }
             return base.OnOptionsItemSelected(item);
@@ -306,7 +305,7 @@ namespace DaltaRex.Fragments
             _timeCard = await MelroRia.Client.GetTimeCarTotalsdAsync(position, EmployeeId);
             // The message is shown whenever the recorded error is not a lost connection, even
             // after the load succeeds.
-            if (Utilities.ErrorOcurred != ErrorTypes.NoInternetConnection)
+            if (Utilities.ErrorOcurred != ErrorTypes.OfflineMode)
             {
                 (Activity as BaseActivity).ShowMessageByErrorType(Utilities.ErrorOcurred);
             }

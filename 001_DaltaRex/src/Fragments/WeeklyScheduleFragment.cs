@@ -7,7 +7,6 @@ using Android.Views;
 using Android.Widget;
 using Selmevik.WebClient;
 using DaltaRex.Adapters;
-using DaltaRex.Constants;
 using PelriTra;
 using System.Threading.Tasks;
 using System.Collections.Generic;
@@ -82,7 +81,7 @@ namespace DaltaRex.Fragments
 					imgNoSchedule.SetImageResource(Resource.Drawable.iclock_atencion);
 					pnlNoSchedule.Visibility = ViewStates.Visible;
 					listSchedule.Visibility = ViewStates.Invisible;
-					if(Utilities.ErrorOcurred == ErrorTypes.NoError)
+					if(Utilities.ErrorOcurred != ErrorTypes.None)
 						(this.Activity as BaseActivity).ShowMessageByErrorType(Utilities.ErrorOcurred);
 				}
 			}
@@ -100,9 +99,9 @@ namespace DaltaRex.Fragments
 		{
 			startDate = DateTime.Now;
 			endDate = DateTime.Now;
-			// CalculateWeeks returns the start date and writes the end date through the ref
+			// CalculateWeeks returns the start date and writes the end date through the out
 			// argument.
-			startDate = Utilities.CalculateWeeks(position, startDate, ref endDate);
+			startDate = Utilities.CalculateWeeks(position, startDate, out endDate);
 		}
 	}
 }

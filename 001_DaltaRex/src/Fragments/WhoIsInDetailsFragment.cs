@@ -11,7 +11,6 @@ using Android.Support.V4.App;
 using Selmevik.WebClient;
 using PelriTra;
 
-using DaltaRex.ViewHolders;
 
 namespace DaltaRex.Fragments
 {

@@ -13,7 +13,6 @@ using Android.Support.V4.App;
 using Selmevik.WebClient;
 using PelriTra;
 
-using DaltaRex.ViewHolders;
 using DaltaRex.Adapters;
 
 namespace DaltaRex.Fragments
