@@ -145,9 +145,6 @@ namespace DaltaRex
 			var data = new string[2];
 			switch (loginErrorType) {
 			case ENLoginError.user_not_exist:
-				data [0] = GetString (Resource.String.login_error_title_unknown_company);
-				data [1] = GetString (Resource.String.login_error_message_unknown_company);
-				break;
 			case ENLoginError.invalid_credentials:
 				data [0] = GetString (Resource.String.invalid_credentials);
 				data [1] = GetString (Resource.String.invalid_credentials_ask);
