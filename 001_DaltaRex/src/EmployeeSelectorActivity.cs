@@ -199,8 +199,9 @@ namespace DaltaRex
 			selectedEmployees = new List<Employee>();
 			ListView.AddFooterView (footerView);
 
-			// InitLoadListView does not clear employees, so rows from earlier loads remain and the
-			// new first page is appended after them.
+			// A reload starts again from an empty first page.
+			employees = new List<Employee>();
+			LastRowReached = false;
 			currentPage = 1;
 
 			await GetEmployees ();

@@ -288,12 +288,12 @@ namespace DaltaRex
             nupHours.DescendantFocusability = DescendantFocusability.BlockDescendants;
             nupHours.MinValue = 0;
             nupHours.MaxValue = 23;
-            nupHours.Value = _preference.GetInt("pref_key_is_punch_reminder_ours");
+            nupHours.Value = SelectedTimeSheet.Hrs;
             nupMinutes = customView.FindViewById<NumberPicker>(Resource.Id.nupMinutes);
             nupMinutes.DescendantFocusability = DescendantFocusability.BlockDescendants;
             nupMinutes.MinValue = 0;
             nupMinutes.MaxValue = 60;
-            nupMinutes.Value = _preference.GetInt("pref_key_is_punch_reminder_minutes");
+            nupMinutes.Value = SelectedTimeSheet.Mins;
             return customView;
         }
 
