@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using Android.Content;
+using Android.Graphics;
 using Android.Hardware.Camera2;
 using Android.Media;
 using Android.OS;
