@@ -1,0 +1,65 @@
+// Part of the Android stand-in: the app's one UI thread (the platform's main looper). Every
+// post, RunOnUiThread and await of the app runs here; the phone waits until nothing is queued
+// and no async-void method of the app is still running.
+using System;
+using System.Collections.Concurrent;
+using System.Threading;
+
+namespace Android.StandIn
+{
+	internal sealed class Looper : SynchronizationContext
+	{
+		internal static readonly Looper Main = new Looper ();
+		readonly BlockingCollection<(SendOrPostCallback, object)> queue = new BlockingCollection<(SendOrPostCallback, object)> ();
+		Thread thread;
+		int pending, operations;
+
+		Looper () { }
+
+		internal bool OnThread => Thread.CurrentThread == thread;
+		internal bool Idle => Volatile.Read (ref pending) == 0 && Volatile.Read (ref operations) == 0;
+
+		public override void Post (SendOrPostCallback d, object state)
+		{
+			lock (queue)
+				if (thread == null) {
+					thread = new Thread (Loop) { IsBackground = true, Name = "main" };
+					thread.Start ();
+				}
+			Interlocked.Increment (ref pending);
+			queue.Add ((d, state));
+		}
+
+		internal void Post (Action action) => Post (_ => action (), null);
+
+		public override void Send (SendOrPostCallback d, object state)
+		{
+			if (OnThread) {
+				d (state);
+				return;
+			}
+			using (var done = new ManualResetEventSlim ()) {
+				Post (s => { try { d (s); } finally { done.Set (); } }, state);
+				done.Wait ();
+			}
+		}
+
+		public override void OperationStarted () => Interlocked.Increment (ref operations);
+		public override void OperationCompleted () => Interlocked.Decrement (ref operations);
+		public override SynchronizationContext CreateCopy () => this;
+
+		void Loop ()
+		{
+			SetSynchronizationContext (this);
+			foreach (var (d, state) in queue.GetConsumingEnumerable ()) {
+				try {
+					d (state);
+				} catch (Exception e) {
+					Sys.Crash (e);
+				} finally {
+					Interlocked.Decrement (ref pending);
+				}
+			}
+		}
+	}
+}
