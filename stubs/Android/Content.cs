@@ -14,6 +14,7 @@ namespace Android.Content
 		public const string LocationService = "location";
 		public const string InputMethodService = "input_method";
 		public const string AlarmService = "alarm";
+		public const string CameraService = "camera";
 
 		public string GetString (int resId) => Res.String (resId);
 		public string GetText (int resId) => Res.String (resId);
@@ -187,6 +188,11 @@ namespace Android.OS
 	public class Environment : Java.Lang.Object
 	{
 		public static Java.IO.File ExternalStorageDirectory => new Java.IO.File (System.IO.Path.Combine (System.IO.Path.GetTempPath (), "sdcard"));
+	}
+
+	public class Handler : Java.Lang.Object
+	{
+		internal Handler () { }
 	}
 
 	public interface IBinder

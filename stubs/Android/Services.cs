@@ -1,6 +1,7 @@
 // Stand-in of Google Play Services Maps (Android.Gms.Maps), Android.Hardware.Camera2, Xamarin.Mobile
-// (Xamarin.Geolocation) and Xamarin Insights: a map records its markers and camera, the location
-// is the one the phone sets, crash reporting does nothing.
+// (Xamarin.Geolocation), Xamarin Insights, Android.Media and Java.Nio as the camera uses them: a map
+// records its markers and camera, the camera gives a blank JPEG, the location is the one the phone
+// sets, crash reporting does nothing.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -113,8 +114,59 @@ namespace Android.Gms.Maps.Model
 
 namespace Android.Hardware.Camera2
 {
-	public abstract class CameraCaptureSession : Java.Lang.Object
+	// One camera; a capture completes with the focus locked and the exposure converged, and a
+	// capture into an image reader gives it a blank JPEG.
+	public sealed class CameraManager : Java.Lang.Object
 	{
+		internal CameraManager () { }
+		public string[] GetCameraIdList () => new[] { "0" };
+		public void OpenCamera (string cameraId, CameraDevice.StateCallback callback, Handler handler) => Looper.Main.Post (() => callback.OnOpened (new CameraDevice ()));
+	}
+
+	public class CameraDevice : Java.Lang.Object
+	{
+		internal CameraDevice () { }
+
+		public void Close () { }
+		public CaptureRequest.Builder CreateCaptureRequest (CameraTemplate templateType) => new CaptureRequest.Builder ();
+		public void CreateCaptureSession (IList<Surface> outputs, CameraCaptureSession.StateCallback callback, Handler handler) => Looper.Main.Post (() => callback.OnConfigured (new CameraCaptureSession ()));
+
+		public abstract class StateCallback : Java.Lang.Object
+		{
+			public abstract void OnOpened (CameraDevice camera);
+			public abstract void OnDisconnected (CameraDevice camera);
+			public abstract void OnError (CameraDevice camera, CameraError error);
+		}
+	}
+
+	public class CameraCaptureSession : Java.Lang.Object
+	{
+		bool closed;
+
+		internal CameraCaptureSession () { }
+
+		public void Close () { closed = true; }
+		public int SetRepeatingRequest (CaptureRequest request, CaptureCallback listener, Handler handler) => 0;
+		public void StopRepeating () { }
+
+		public int Capture (CaptureRequest request, CaptureCallback listener, Handler handler)
+		{
+			Looper.Main.Post (() => {
+				if (closed)
+					return;
+				listener?.OnCaptureCompleted (this, request, new TotalCaptureResult ());
+				foreach (var s in request.Targets)
+					s.Reader?.Deliver ();
+			});
+			return 0;
+		}
+
+		public abstract class StateCallback : Java.Lang.Object
+		{
+			public abstract void OnConfigured (CameraCaptureSession session);
+			public abstract void OnConfigureFailed (CameraCaptureSession session);
+		}
+
 		public abstract class CaptureCallback : Java.Lang.Object
 		{
 			public virtual void OnCaptureCompleted (CameraCaptureSession session, CaptureRequest request, TotalCaptureResult result) { }
@@ -124,7 +176,34 @@ namespace Android.Hardware.Camera2
 
 	public sealed class CaptureRequest : Java.Lang.Object
 	{
-		internal CaptureRequest () { }
+		internal readonly List<Surface> Targets = new List<Surface> ();
+
+		CaptureRequest () { }
+
+		public static Key ControlAfTrigger { get; } = new Key ();
+		public static Key ControlAePrecaptureTrigger { get; } = new Key ();
+
+		public sealed class Key : Java.Lang.Object
+		{
+			internal Key () { }
+		}
+
+		public sealed class Builder : Java.Lang.Object
+		{
+			readonly List<Surface> targets = new List<Surface> ();
+
+			internal Builder () { }
+
+			public void AddTarget (Surface outputTarget) => targets.Add (outputTarget);
+			public void Set (Key key, Java.Lang.Object value) { }
+
+			public CaptureRequest Build ()
+			{
+				var r = new CaptureRequest ();
+				r.Targets.AddRange (targets);
+				return r;
+			}
+		}
 	}
 
 	public class CaptureResult : Java.Lang.Object
@@ -145,7 +224,22 @@ namespace Android.Hardware.Camera2
 
 	public sealed class TotalCaptureResult : CaptureResult
 	{
-		internal TotalCaptureResult () { }
+		internal TotalCaptureResult ()
+		{
+			Values [ControlAfState] = (int)ControlAFState.FocusedLocked;
+			Values [ControlAeState] = (int)ControlAEState.Converged;
+		}
+	}
+
+	public enum CameraTemplate
+	{
+		Preview = 1,
+		StillCapture = 2,
+	}
+
+	public enum CameraError
+	{
+		CameraInUse = 1,
 	}
 
 	public enum ControlAFState
@@ -159,6 +253,89 @@ namespace Android.Hardware.Camera2
 		Converged = 2,
 		FlashRequired = 4,
 		Precapture = 5,
+	}
+
+	public enum ControlAFTrigger
+	{
+		Start = 1,
+		Cancel = 2,
+	}
+
+	public enum ControlAEPrecaptureTrigger
+	{
+		Start = 1,
+	}
+}
+
+namespace Android.Media
+{
+	public class ImageReader : Java.Lang.Object
+	{
+		IOnImageAvailableListener listener;
+		bool ready;
+
+		ImageReader () { Surface = new Surface (this); }
+
+		public static ImageReader NewInstance (int width, int height, Android.Graphics.ImageFormatType format, int maxImages) => new ImageReader ();
+		public Surface Surface { get; }
+		public void SetOnImageAvailableListener (IOnImageAvailableListener listener, Handler handler) { this.listener = listener; }
+		public void Close () { listener = null; }
+
+		public Image AcquireLatestImage ()
+		{
+			if (!ready)
+				return null;
+			ready = false;
+			return new Image ();
+		}
+
+		internal void Deliver ()
+		{
+			ready = true;
+			Looper.Main.Post (() => listener?.OnImageAvailable (this));
+		}
+
+		public interface IOnImageAvailableListener
+		{
+			void OnImageAvailable (ImageReader reader);
+		}
+	}
+
+	public class Image : Java.Lang.Object
+	{
+		// A blank 8x8 grey baseline JPEG.
+		static readonly byte[] blank = Convert.FromBase64String ("/9j/4AAQSkZJRgABAQAAAQABAAD/2wBDAAEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQH/wAALCAAIAAgBAREA/8QAFAABAAAAAAAAAAAAAAAAAAAAAP/EABQQAQAAAAAAAAAAAAAAAAAAAAD/2gAIAQEAAD8AP//Z");
+
+		internal Image () { }
+
+		public Plane[] GetPlanes () => new[] { new Plane () };
+		public void Close () { }
+
+		public class Plane : Java.Lang.Object
+		{
+			internal Plane () { }
+			public Java.Nio.ByteBuffer Buffer { get; } = new Java.Nio.ByteBuffer (blank);
+		}
+	}
+}
+
+namespace Java.Nio
+{
+	public class ByteBuffer : Java.Lang.Object
+	{
+		readonly byte[] data;
+		int position;
+
+		internal ByteBuffer (byte[] data) { this.data = data; }
+
+		public int Remaining () => data.Length - position;
+
+		public ByteBuffer Get (byte[] dst)
+		{
+			Array.Copy (data, position, dst, 0, dst.Length);
+			position += dst.Length;
+			return this;
+		}
 	}
 }
 

@@ -199,6 +199,7 @@ namespace Android.Support.V4.Widget
 	public class DrawerLayout : ViewGroup
 	{
 		public DrawerLayout (Context context) : base (context) { }
+		public void CloseDrawers () { }
 	}
 }
 

@@ -180,6 +180,36 @@ namespace Android.Views
 		BlockDescendants = 393216,
 	}
 
+	// Its surface is there once the view has been laid out (the next turn of the UI thread).
+	public class TextureView : View
+	{
+		public TextureView (Context context) : base (context)
+		{
+			Looper.Main.Post (() => {
+				SurfaceTexture = new SurfaceTexture ();
+				SurfaceTextureAvailable?.Invoke (this, new SurfaceTextureAvailableEventArgs ());
+			});
+		}
+
+		public bool IsAvailable => SurfaceTexture != null;
+		public SurfaceTexture SurfaceTexture { get; private set; }
+		public event EventHandler<SurfaceTextureAvailableEventArgs> SurfaceTextureAvailable;
+		internal override string Show () => "(camera preview)";
+
+		public class SurfaceTextureAvailableEventArgs : EventArgs
+		{
+			internal SurfaceTextureAvailableEventArgs () { }
+		}
+	}
+
+	public class Surface : Java.Lang.Object
+	{
+		internal readonly Android.Media.ImageReader Reader;
+
+		public Surface (SurfaceTexture surfaceTexture) { }
+		internal Surface (Android.Media.ImageReader reader) { Reader = reader; }
+	}
+
 	public class KeyEvent : Java.Lang.Object
 	{
 		internal KeyEvent (Keycode code) { KeyCode = code; }
@@ -221,6 +251,16 @@ namespace Android.Graphics
 		public static Color Gray => new Color (unchecked((int)0xff888888));
 		public static Color LightGray => new Color (unchecked((int)0xffd3d3d3));
 		public static Color White => new Color (-1);
+	}
+
+	public class SurfaceTexture : Java.Lang.Object
+	{
+		internal SurfaceTexture () { }
+	}
+
+	public enum ImageFormatType
+	{
+		Jpeg = 256,
 	}
 
 	public enum TypefaceStyle

@@ -50,6 +50,7 @@ namespace Android.StandIn
 			[Context.LocationService] = new Android.Locations.LocationManager (),
 			[Context.InputMethodService] = new Android.Views.InputMethods.InputMethodManager (),
 			[Context.AlarmService] = new AlarmManager (),
+			[Context.CameraService] = new Android.Hardware.Camera2.CameraManager (),
 		};
 
 		sealed class Binder : Java.Lang.Object, IBinder { }
