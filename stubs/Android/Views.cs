@@ -58,6 +58,7 @@ namespace Android.Views
 
 		internal bool PerformLongClick ()
 		{
+			Pressed = true;
 			LongClick?.Invoke (this, new LongClickEventArgs (true));
 			return LongClick != null;
 		}
@@ -477,7 +478,7 @@ namespace Android.Widget
 	}
 
 	// Every row is made (the adapter's GetView) when the list is laid out; ten rows are on screen
-	// at a time, from FirstVisiblePosition.
+	// at a time, from FirstVisiblePosition. Footers show once there is an adapter.
 	public class ListView : AbsListView
 	{
 		internal const int Screen = 10;
@@ -535,7 +536,9 @@ namespace Android.Widget
 			dirty = false;
 			RemoveAllViews ();
 			Rows.Clear ();
-			for (int i = 0, n = adapter?.Count ?? 0; i < n; i++) {
+			if (adapter == null)
+				return;
+			for (int i = 0, n = adapter.Count; i < n; i++) {
 				var row = adapter.GetView (i, null, this);
 				Rows.Add (row);
 				AddView (row);

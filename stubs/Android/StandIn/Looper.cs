@@ -17,7 +17,7 @@ namespace Android.StandIn
 		Looper () { }
 
 		internal bool OnThread => Thread.CurrentThread == thread;
-		internal bool Idle => Volatile.Read (ref pending) == 0 && Volatile.Read (ref operations) == 0;
+		internal bool Idle => Volatile.Read (ref pending) == (OnThread ? 1 : 0) && Volatile.Read (ref operations) == 0;
 
 		public override void Post (SendOrPostCallback d, object state)
 		{
@@ -31,18 +31,6 @@ namespace Android.StandIn
 		}
 
 		internal void Post (Action action) => Post (_ => action (), null);
-
-		public override void Send (SendOrPostCallback d, object state)
-		{
-			if (OnThread) {
-				d (state);
-				return;
-			}
-			using (var done = new ManualResetEventSlim ()) {
-				Post (s => { try { d (s); } finally { done.Set (); } }, state);
-				done.Wait ();
-			}
-		}
 
 		public override void OperationStarted () => Interlocked.Increment (ref operations);
 		public override void OperationCompleted () => Interlocked.Decrement (ref operations);

@@ -32,7 +32,13 @@ namespace Android.StandIn
 		});
 
 		public static void Tap (string id) => Do (() => Enabled (id).PerformClick ());
-		public static void LongTap (string id) => Do (() => Enabled (id).PerformLongClick ());
+		// Presses and holds the view until the app is idle, then lets go.
+		public static void LongTap (string id)
+		{
+			View v = null;
+			Do (() => (v = Enabled (id)).PerformLongClick ());
+			Ui (() => v.Pressed = false);
+		}
 
 		// Types the text into a text box (replacing its text); a final "\n" presses Enter. On a
 		// menu item with a search box, submits the text as the query.
@@ -213,10 +219,11 @@ namespace Android.StandIn
 				sb.AppendLine (Sys.Background ? " (moved to the background)" : "");
 				DescribeFragments (a.Support, sb, 1);
 				DescribeFragments (a.Platform, sb, 1);
-				DescribeView (a.Decor, sb, 1);
+				foreach (var v in a.Decor.Children)
+					DescribeView (v, sb, 1);
 				if ((a as Android.Support.V7.App.AppCompatActivity)?.Bar?.Up == true)
 					sb.AppendLine ("up arrow: home");
-				if (a.MenuShown && a.OptionsMenu != null)
+				if (a.MenuShown && a.OptionsMenu?.Items.Any (i => i.Visible) == true)
 					sb.AppendLine ("menu: " + string.Join (", ", a.OptionsMenu.Items.Where (i => i.Visible).Select (i => $"{Res.IdName (i.ItemId) ?? "-"} \"{i.Title}\"")));
 			}
 			var d = Sys.Dialogs.LastOrDefault ();
@@ -259,6 +266,11 @@ namespace Android.StandIn
 		{
 			if (v.Visibility != ViewStates.Visible)
 				return;
+			if (v is ListView drawer && v.ParentView is DrawerLayout && v.ParentView.GetChildAt (0) != v) {
+				drawer.Layout ();
+				sb.Append (' ', depth * 2).AppendLine ("drawer: " + string.Join (", ", drawer.Rows.Select (r => $"\"{Visible (r).OfType<TextView> ().FirstOrDefault ()?.Text}\"")));
+				return;
+			}
 			var name = (v.Id != -1 ? Res.IdName (v.Id) : null) ?? v.Name;
 			var show = v.Show ();
 			if (name != null || show != null || v is ListView || v.Image != 0) {
@@ -281,9 +293,10 @@ namespace Android.StandIn
 
 		// Helpers
 
+		// A snackbar shows until the next touch.
 		static void Do (Action action)
 		{
-			Ui (() => { action (); return 0; });
+			Ui (() => { Sys.Snack = null; action (); return 0; });
 			WaitIdle ();
 		}
 
@@ -291,13 +304,20 @@ namespace Android.StandIn
 		{
 			T result = default;
 			PhoneException error = null;
-			Looper.Main.Send (_ => {
+			if (Looper.Main.OnThread)
+				return f ();
+			var done = new ManualResetEventSlim ();
+			Looper.Main.Post (() => {
 				try {
 					result = f ();
 				} catch (PhoneException e) {
 					error = e;
+				} finally {
+					done.Set ();
 				}
-			}, null);
+			});
+			if (!done.Wait (Timeout))
+				throw new PhoneException ("the app's UI thread does not answer");
 			if (error != null)
 				throw new PhoneException (error.Message);
 			return result;

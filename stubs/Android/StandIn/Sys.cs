@@ -131,15 +131,15 @@ namespace Android.StandIn
 
 		// Activities
 
-		internal static void Start (Intent intent, Context from, int requestCode, IFrag requester)
-		{
+		// Like the platform, starts the activity on a later turn of the UI thread; an intent that
+		// no activity of the app takes is opened outside (a browser, the settings app).
+		internal static void Start (Intent intent, Context from, int requestCode, IFrag requester) => Looper.Main.Post (() => {
 			var type = Resolve (intent);
-			if (type == null) {
+			if (type == null)
 				Outside.Add (intent.Data?.ToString () ?? intent.Action);
-				return;
-			}
-			Looper.Main.Post (() => Launch (type, intent, from as Activity, requestCode, requester));
-		}
+			else
+				Launch (type, intent, from as Activity, requestCode, requester);
+		});
 
 		static Type Resolve (Intent i)
 		{
