@@ -54,7 +54,6 @@ namespace Android.Content
 		public string GetStringExtra (string name) => Extras.TryGetValue (name, out var v) ? v as string : null;
 		public bool GetBooleanExtra (string name, bool defaultValue) => Extras.TryGetValue (name, out var v) && v is bool b ? b : defaultValue;
 		public string[] GetStringArrayExtra (string name) => Extras.TryGetValue (name, out var v) ? v as string[] : null;
-		public override string ToString () => Component?.FullName ?? (Action + " " + Data);
 	}
 
 	[Flags]

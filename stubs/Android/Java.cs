@@ -18,7 +18,6 @@ namespace Java.Lang
 		readonly int value;
 		public Integer (int value) { this.value = value; }
 		public override int IntValue () => value;
-		public override string ToString () => value.ToString ();
 	}
 }
 

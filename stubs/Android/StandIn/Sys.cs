@@ -127,6 +127,7 @@ namespace Android.StandIn
 			}
 			Snack = null;
 			Background = false;
+			Prefs.Default.Forget ();
 		}
 
 		// Activities
@@ -506,6 +507,7 @@ namespace Android.StandIn
 			}
 		}
 
+		internal void Forget () { lock (this) data = null; }
 		internal bool Has (string key) { lock (this) return Data.ContainsKey (key); }
 		public string GetString (string key, string defValue) { lock (this) return Data.TryGetValue (key, out var v) ? (string)v : defValue; }
 		public int GetInt (string key, int defValue) { lock (this) return Data.TryGetValue (key, out var v) ? (int)v : defValue; }
