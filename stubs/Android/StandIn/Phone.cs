@@ -296,8 +296,11 @@ namespace Android.StandIn
 		// A snackbar shows until the next touch.
 		static void Do (Action action)
 		{
-			Ui (() => { Sys.Snack = null; action (); return 0; });
-			WaitIdle ();
+			try {
+				Ui (() => { Sys.Snack = null; action (); return 0; });
+			} finally {
+				WaitIdle ();
+			}
 		}
 
 		static T Ui<T> (Func<T> f)
