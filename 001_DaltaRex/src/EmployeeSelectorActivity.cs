@@ -182,7 +182,6 @@ namespace DaltaRex
             catch(Exception ex)
             {
                 ex.ECPrintException (this);
-                ShowMessageByErrorType (Utilities.ErrorOcurred);
                 return false;
             }
             finally

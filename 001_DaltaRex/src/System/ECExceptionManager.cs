@@ -133,11 +133,13 @@ namespace System
 		}
 
 		/// <summary>
-		/// The context is not used; this overload only forwards to the context-free one.
+		/// Reports like the context-free overload, then shows on the context's activity the message
+		/// of the error a failed request recorded (session expired, no connection).
 		/// </summary>
 		public static void ECPrintException(this Exception ex, Context context, string text = null)
 		{
 			ECPrintException (ex, text);
+			(context as DaltaRex.BaseActivity)?.ShowMessageByErrorType (PelriTra.Utilities.ErrorOcurred);
 		}
 
 		// --------------------------------- background color row+checked --------------------------------- 
