@@ -1,6 +1,7 @@
 // Part of the Android stand-in: the touch screen. The phone example and the tests drive the app
 // through this class: each call runs on the app's UI thread and then waits until the app is idle.
-// Views are named by their Resource.Id name ("name#2" is the third visible view of that name).
+// Views are named by their Resource.Id name ("name#2" is the third visible view of that name); a view
+// without an id, by its type ("EditText").
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -348,7 +349,7 @@ namespace Android.StandIn
 			var at = id.LastIndexOf ('#');
 			var skip = at > 0 && int.TryParse (id.Substring (at + 1), out var k) ? k : 0;
 			var name = skip > 0 || at > 0 && id.Substring (at + 1) == "0" ? id.Substring (0, at) : id;
-			var found = Visible (Root ()).Where (v => v.Name == name || v.Id != -1 && Res.Value ("Id", name) == v.Id).ToList ();
+			var found = Visible (Root ()).Where (v => v.Name == name || v.Id != -1 && Res.Value ("Id", name) == v.Id || v.Id == -1 && v.Name == null && v.GetType ().Name == name).ToList ();
 			return found.Skip (skip);
 		}
 
