@@ -242,7 +242,7 @@ namespace StubServer
                 var r = c.B<AbsencesRequest>();
                 if (!c.Me.Co.AbsenceTypes.Any(t => t.Id == r.Type) || r.Dates == null || r.Dates.Count == 0 || r.TotalHours <= 0)
                     return Bad;
-                var dates = r.Dates.Select(d => d.FromMls1970().Date).ToList();
+                var dates = r.Dates.Select(d => d.FromMls1970().Date).OrderBy(d => d).ToList();
                 c.Me.Co.Requests.Add(new Req { Id = int.Parse(s.NewId()), Emp = c.Me.Id, Type = r.Type, Hours = r.TotalHours, Note = r.Note, Dates = dates, AbsIds = dates.Select(d => long.Parse(s.NewId())).ToList(), Asked = Store.Now });
                 return Ok;
             });
