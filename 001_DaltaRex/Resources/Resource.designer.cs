@@ -362,8 +362,8 @@ namespace DaltaRex
 			public const int add_punch = 0x7f070033;
 			public const int app_name = 0x7f070034;
 			public const int approved = 0x7f070035;
-			public const int blockSigleTimeTomorrow = 0x7f070036;
-			public const int blockSingleTimeToday = 0x7f070037;
+			public const int blockSingleTimeToday = 0x7f070036;
+			public const int blockSingleTimeYesterday = 0x7f070037;
 			public const int cancel = 0x7f070038;
 			public const int cancelID = 0x7f070039;
 			public const int cancel_button = 0x7f07003a;

@@ -43,9 +43,10 @@ namespace StubServer
             if (string.IsNullOrEmpty(builder.Configuration["urls"]))
                 builder.WebHost.UseUrls("http://127.0.0.1:5080");
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
-            var app = builder.Build();
             var redirects = builder.Configuration.GetSection("Redirects").GetChildren().ToDictionary(c => c.Key, c => c.Value ?? "", StringComparer.OrdinalIgnoreCase);
             var s = new Store(Path.Combine(Path.GetDirectoryName(typeof(Store).Assembly.Location), "seed.json"), redirects);
+            builder.Services.AddSingleton(s);
+            var app = builder.Build();
 
             void Api(string verb, string path, Func<Call, object> f, bool auth = true)
             {

@@ -58,7 +58,7 @@ namespace StubServer
     }
 
     /// <summary>One punch. A user's punches in time order alternate in, out, in, out.</summary>
-    public class Clock { public string Id, Emp, Job, Address, Note; public DateTime T; public int Project, Geo; public double Lat, Lng; }
+    public class Clock { public string Id, Emp, Job, Address, Note; public DateTime T; public int Project, Geo; public double Lat, Lng; public byte[] Pic; }
     public class Sched { public string Id, Emp; public DateTime Start, End; }
     public class Entry { public string Emp, Job, Dept, Loc, Note; public DateTime Day; public int Hrs, Mins, Project; public double Qty; }
 
@@ -129,7 +129,7 @@ namespace StubServer
         public Clock Add(U u, DateTime t, string job, int project, Punch p, Geo g)
         {
             g = g ?? u.Co.Geo.FirstOrDefault(x => x.Id == u.Geo);
-            var c = new Clock { Id = NewId(), Emp = u.Id, T = t, Job = job, Project = project, Geo = g?.Id ?? 0, Note = p?.Note,
+            var c = new Clock { Id = NewId(), Emp = u.Id, T = t, Job = job, Project = project, Geo = g?.Id ?? 0, Note = p?.Note, Pic = p?.UserPicture,
                 Lat = p != null ? p.Latitude : g?.Lat ?? 0, Lng = p != null ? p.Longitude : g?.Lng ?? 0, Address = p != null ? p.Address : g?.Address };
             Clocks.Add(c);
             return c;

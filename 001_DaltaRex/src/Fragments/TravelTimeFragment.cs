@@ -357,7 +357,7 @@ namespace DaltaRex.Fragments
                         // The day is compared against the server's TimeMls1970, not the device
                         // clock, so "today" follows the server date.
                         var strDate = lastPunchStamp.Date == baseDate.Date ? this.GetString(Resource.String.blockSingleTimeToday) :
-                            (lastPunchStamp.AddDays(1.0D).Date == baseDate.Date ? this.GetString(Resource.String.blockSigleTimeTomorrow) :
+                            (lastPunchStamp.AddDays(1.0D).Date == baseDate.Date ? this.GetString(Resource.String.blockSingleTimeYesterday) :
                             lastPunchStamp.ToShortDateString());
 
                         // "hh" with "tt" gives 12-hour time, e.g. "03:05 PM".
