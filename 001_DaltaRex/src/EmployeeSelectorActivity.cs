@@ -198,12 +198,15 @@ namespace DaltaRex
 			selectedEmployees = new List<Employee>();
 			ListView.AddFooterView (footerView);
 
-			// A reload starts again from an empty first page.
+			// A reload starts again from an empty first page; isLoading keeps the scroll listener,
+			// which the footer's layout calls, from fetching the same page alongside it.
 			employees = new List<Employee>();
 			LastRowReached = false;
 			currentPage = 1;
+			isLoading = true;
 
 			await GetEmployees ();
+			isLoading = false;
 
 			// The adapter shares the same list instances, so later AddRange calls and
 			// NotifyDataSetChanged show new rows without rebuilding it.
@@ -374,7 +377,7 @@ namespace DaltaRex
 					{
 						// A new adapter is set instead of notifying the old one, because employees
 						// now refers to a different list than the one the old adapter holds.
-						this.ListView.Adapter = new EmployeeListAdapter(this, this.employees, selectedEmployees);
+						this.ListView.Adapter = adapter = new EmployeeListAdapter(this, this.employees, selectedEmployees);
 					}
 				}
 				catch (Exception ex) {

@@ -109,10 +109,9 @@ namespace DaltaRex.Fragments
 
         private void ShowNextWeek()
         {
-            currentPos++;
-
             // Weeks after the current one are not requested.
-            if (currentPos > 0) return;
+            if (currentPos >= 0) return;
+            currentPos++;
 
             this.MyActivity.RunOnUiThread(async () =>
            {
