@@ -1,0 +1,158 @@
+using System;
+using System.Linq;
+using Android.StandIn;
+using Android.Widget;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The time-sheet jobs on the phone: totals, employees' time sheets, details and status, adding and editing entries.</summary>
+    public class TimeSheetTests : PhoneTestBase
+    {
+        static int Minutes(string hm) => hm.Split(':').Select(int.Parse).Aggregate((h, m) => h * 60 + m);
+
+        static int Rows => ((ListView)Phone.Find("timesheetDetails_listview_log")).Adapter.Count;
+
+        /// <summary>Last week's details of the signed-in user, or of the employee searched for.</summary>
+        void OpenLastWeek(string user, string password, string employee = null)
+        {
+            SignIn(user, password);
+            if (employee == null)
+                Phone.Drawer("My time sheet");
+            else
+            {
+                Phone.Drawer("Time sheets");
+                Phone.Type("search_general", employee + "\n");
+                Phone.PickRow("lvMain", 0);
+            }
+            Phone.Tap("btnPrev");
+            Phone.Menu("mnuTimesheetDetail");
+        }
+
+        /// <summary>Back to the totals: the status they show; then the details again.</summary>
+        static string StatusThenDetails()
+        {
+            Phone.Back();
+            var status = Phone.Text("lblStatus");
+            Phone.Menu("mnuTimesheetDetail");
+            return status;
+        }
+
+        [Fact]
+        public void MyTimeSheetTotalsEachPeriodFromItsEntriesAndNextStopsAtTheCurrentPeriod()
+        {
+            SignIn("ana", "ana1");
+            Phone.Drawer("My time sheet");
+            Assert.Equal("Current time sheet", Phone.Text("lblTimePeriod"));
+            Assert.False(Phone.Find("btnNext").Enabled);
+            Phone.Tap("btnPrev");
+            Assert.Equal("Last time sheet", Phone.Text("lblTimePeriod"));
+            int total = Minutes(Phone.Text("lblTotHours"));
+            Phone.Menu("mnuTimesheetDetail");
+            Assert.True(Rows > 0);
+            Assert.Equal(Enumerable.Range(0, Rows).Sum(i => Minutes(Phone.Text("lblHours#" + i))), total);
+            Phone.Back();
+            Phone.Tap("btnNext");
+            Assert.Equal("Current time sheet", Phone.Text("lblTimePeriod"));
+        }
+
+        [Fact]
+        public void TheManagerFindsAnEmployeeAmongTheTimeSheetUsersAndSeesHerTotals()
+        {
+            SignIn("manager", "manager1");
+            Phone.Drawer("Time sheets");
+            AssertShows("\"Ana Silva\"");
+            Assert.DoesNotContain("Ben Okafor", Screen);
+            Phone.Type("search_general", "silva\n");
+            Assert.Equal(1, ((ListView)Phone.Find("lvMain")).Adapter.Count);
+            Phone.PickRow("lvMain", 0);
+            Assert.Equal("Ana Silva", Phone.Activity.Title);
+            Phone.Tap("btnPrev");
+            Assert.NotEqual("00:00", Phone.Text("lblTotHours"));
+        }
+
+        [Fact]
+        public void DetailsDeleteAnEntryAfterAskingAndTheStatusItemsChangeTheStatusTheTotalsShow()
+        {
+            OpenLastWeek("ana", "ana1");
+            int rows = Rows;
+            Phone.Tap("imgDelete");
+            Assert.Equal("Delete entry", Phone.Dialog.Title);
+            Phone.DialogButton("positive");
+            Assert.Equal(rows - 1, Rows);
+            Phone.Menu("timesheetDetails_menu_submit");
+            Assert.Null(Phone.Find("imgDelete"));
+            Assert.Equal("In progress", StatusThenDetails());
+            Phone.Drawer("Log off");
+
+            OpenLastWeek("manager", "manager1", "silva");
+            Assert.Equal(rows - 1, Rows);
+            Phone.Menu("timesheetDetails_menu_refuse_manager");
+            Phone.Type("EditText", "Friday is missing");
+            Phone.DialogButton("positive");
+            Assert.Equal("Rejected", StatusThenDetails());
+            Phone.Menu("timesheetDetails_menu_remove_approve_manager");
+            Assert.Equal("In progress", StatusThenDetails());
+            Phone.Menu("timesheetDetails_menu_remove_manager");
+            Assert.Equal("Approved", StatusThenDetails());
+        }
+
+        [Fact]
+        public void AnAddedEntryShowsInDetailsAndTotalsAndOpensForEditWithItsOwnValues()
+        {
+            OpenLastWeek("ana", "ana1");
+            int rows = Rows;
+            Phone.Back();
+            int total = Minutes(Phone.Text("lblTotHours"));
+            Phone.Menu("mnuTimesheetDetail");
+            Phone.Menu("timesheetDetails_menu_add");
+            var sunday = DateTime.Today.AddDays(-(int)DateTime.Today.DayOfWeek - 7);
+            Phone.Tap("txtDate");
+            Phone.DialogDate(sunday.AddDays(7).Year, sunday.AddDays(7).Month, sunday.AddDays(7).Day);
+            Assert.Equal("The date must be inside the time sheet period.", Phone.Snackbar);
+            Phone.Tap("txtDate");
+            Phone.DialogDate(sunday.Year, sunday.Month, sunday.Day);
+            Phone.Tap("btnProject");
+            Phone.DialogItem("Harbor Bridge");
+            Phone.Tap("txtJob");
+            Assert.Equal(new[] { "Assembly", "Inspection" }, Phone.Dialog.Items);
+            Phone.DialogItem("Inspection");
+            Phone.Tap("txtHoursNumber");
+            Phone.DialogNumber("nupHours", 3);
+            Phone.DialogNumber("nupMinutes", 5);
+            Phone.DialogButton("positive");
+            Phone.Tap("btnQuantity");
+            Phone.Type("EditText", "2.5");
+            Phone.DialogButton("positive");
+            Phone.Tap("txtDeparmentCode");
+            Phone.DialogItem("Operations");
+            Phone.Tap("txtLocationCode");
+            Phone.DialogItem("North Warehouse");
+            Phone.Tap("txtNote");
+            Phone.Type("EditText", "Checked the rails");
+            Phone.DialogButton("positive");
+            Phone.Menu("btnSaveTimeSheet");
+
+            Assert.Equal(rows + 1, Rows);
+            Assert.Equal("SUN", Phone.Text("lblMonth"));
+            Assert.Equal("Inspection", Phone.Text("lblJob"));
+            Assert.Equal("3:05", Phone.Text("lblHours"));
+            Phone.PickRow("timesheetDetails_listview_log", 0);
+            Assert.Equal(sunday.ToLongDateString(), Phone.Text("txtDate"));
+            Assert.Equal("[J110] Inspection", Phone.Text("txtJob"));
+            Assert.Equal("2.5", Phone.Text("btnQuantity"));
+            Assert.Equal("[10] Operations", Phone.Text("txtDeparmentCode"));
+            Assert.Equal("[L2] North Warehouse", Phone.Text("txtLocationCode"));
+            Assert.Equal("Checked the rails", Phone.Text("txtNote"));
+            Phone.Menu("btnEditAction");
+            Phone.Tap("txtHoursNumber");
+            AssertShows("nupHours NumberPicker 3 ");
+            AssertShows("nupMinutes NumberPicker 5 ");
+            Phone.Back();
+
+            Phone.Drawer("My time sheet");
+            Phone.Tap("btnPrev");
+            Assert.Equal(total + 185, Minutes(Phone.Text("lblTotHours")));
+        }
+    }
+}
