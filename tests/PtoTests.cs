@@ -68,13 +68,14 @@ namespace Tests
             Assert.Contains("the dates are not valid", Phone.Dialog.Message);
             Phone.DialogButton("positive");
 
-            PickDate("lblFromDate", Day(7));
-            PickDate("lblToDate", Day(8));
+            // Ranges in any order: the history reads the days first to last.
+            PickDate("lblFromDate", Day(12));
+            PickDate("lblToDate", Day(13));
             Phone.Tap("btnAddDateInteval");
             PickDate("lblFromDate", Day(10));
             Phone.Tap("btnAddDateInteval");
-            PickDate("lblFromDate", Day(12));
-            PickDate("lblToDate", Day(13));
+            PickDate("lblFromDate", Day(7));
+            PickDate("lblToDate", Day(8));
             Phone.Tap("btnAddDateInteval");
             AssertShows(Day(10).ToString("MMMM dd yyyy"));
             Phone.LongPickRow("lvDateIntervals", 1);
