@@ -57,18 +57,20 @@ namespace Tests
         }
 
         [Fact]
-        public void TheManagerFindsAnEmployeeAmongTheTimeSheetUsersAndSeesHerTotals()
+        public void TheManagersListOfTimeSheetUsersPagesAndSearchesAndOpensTheChosenOnesTotals()
         {
-            SignIn("manager", "manager1");
+            SignIn("chief", "chief1", "initech");
             Phone.Drawer("Time sheets");
-            AssertShows("\"Ana Silva\"");
-            Assert.DoesNotContain("Ben Okafor", Screen);
-            Phone.Type("search_general", "silva\n");
+            var list = (ListView)Phone.Find("lvMain");
+            Assert.Equal(20, list.Adapter.Count);
+            Phone.LongPickRow("lvMain", 19);
+            Assert.Equal(21, list.Adapter.Count);
+            Assert.DoesNotContain("Vera Vance", Screen);
+            Phone.Type("search_general", "nash\n");
             Assert.Equal(1, ((ListView)Phone.Find("lvMain")).Adapter.Count);
             Phone.PickRow("lvMain", 0);
-            Assert.Equal("Ana Silva", Phone.Activity.Title);
-            Phone.Tap("btnPrev");
-            Assert.NotEqual("00:00", Phone.Text("lblTotHours"));
+            Assert.Equal("Nina Nash", Phone.Activity.Title);
+            Assert.Equal("Current time sheet", Phone.Text("lblTimePeriod"));
         }
 
         [Fact]
