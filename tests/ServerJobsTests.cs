@@ -103,7 +103,7 @@ namespace Tests
 
             Assert.True(await controller.ChangeTimecardStatus((int)ENTimecardStatus.ApprovedByManager, "ok"));
             Assert.Equal(ENTimecardStatus.ApprovedByManager, controller.timecard.EnumTimercadStatus);
-            Assert.Equal((int)ENTimecardStatus.ApprovedByManager, (await client.GetTimeCarTotalsdAsync(-1, "1002")).Status);
+            Assert.Equal(3, (await client.GetTimeCarTotalsdAsync(-1, "1002")).Status); // the totals' code for approved
         }
 
         [Fact]

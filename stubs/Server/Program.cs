@@ -211,7 +211,10 @@ namespace StubServer
                 if (u == null || !ch.IsEmployee && !(c.Me.IsAdmin || c.Me.Has(111)) || ch.IsEmployee && u != c.Me)
                     return Forbid;
                 var from = Store.Week(ch.startDateMls1970.FromMls1970());
-                s.TcStatus[Store.Key(u, from)] = Math.Max(ch.status, 0);
+                string key = Store.Key(u, from);
+                int was = s.TcStatus.GetValueOrDefault(key);
+                s.TcStatus[key] = ch.status < 0 ? s.TcWas.GetValueOrDefault(key) : ch.status;
+                s.TcWas[key] = was;
                 return s.Timecard(u, from);
             });
             Api("POST", "timecardedit", c =>

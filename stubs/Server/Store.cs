@@ -74,6 +74,8 @@ namespace StubServer
         public List<Sched> Scheds = new List<Sched>();
         public List<Entry> Entries = new List<Entry>();
         public Dictionary<string, int> TcStatus = new Dictionary<string, int>(), TsStatus = new Dictionary<string, int>();
+        /// <summary>Each timecard's status before its last change: an undo (status -1) returns to it.</summary>
+        public Dictionary<string, int> TcWas = new Dictionary<string, int>();
         int next = 1;
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
@@ -176,7 +178,7 @@ namespace StubServer
                 var sched = Scheds.FirstOrDefault(s => s.Emp == u.Id && s.Start.Date == d);
                 foreach (var (i, o) in Pairs(u.Id).Where(p => p.i.T.Date == d))
                     row.Logs.Add(new TimeCardLogVM { Date = Iso(d), TimeIn = Iso(i.T), TimeOut = o == null ? "" : Iso(o.T), IdTimeIn = i.Id, IdTimeOut = o?.Id, CrossDay = o != null && o.T.Date > d,
-                        LateArrived = sched != null && i.T > sched.Start.AddMinutes(1), GracePeriod = sched != null && i.T <= sched.Start.AddMinutes(5) });
+                        LateArrived = sched != null && row.Logs.Count == 0 && i.T > sched.Start.AddMinutes(1), GracePeriod = sched != null && i.T <= sched.Start.AddMinutes(5) });
                 double abs = 0;
                 foreach (var (day, q, t) in Absences(u, d, d.AddDays(1)))
                 {
@@ -198,6 +200,9 @@ namespace StubServer
             return tc;
         }
 
+        /// <summary>A timecard's status (ENTimecardStatus) in the totals' codes: 0 working, 1 not submitted, 2 submitted, 3 approved, 4 denied.</summary>
+        static int TotalsStatus(int st, int dev) { return st == 0 ? (dev < 0 ? 1 : 0) : new[] { 0, 2, 2, 4, 3, 4 }[st]; }
+
         public TimeCardTotals Totals(U u, int dev, bool sheet)
         {
             var from = Week(dev);
@@ -212,7 +217,7 @@ namespace StubServer
                 TotalOT2 = Hm(0), TotalOT2Decimals = Dc(0), TotalLBP = Hm(0), TotalLBPDecimals = Dc(0), TotalOOS = Hm(0), TotalOOSDecimals = Dc(0),
                 TotalPTO = Hm(pto), TotalPTODecimals = Dc(pto), TotalSick = Hm(A(1)), TotalSickDecimals = Dc(A(1)), TotalHoliday = Hm(A(2)), TotalHolidayDecimals = Dc(A(2)),
                 TotalVacation = Hm(A(3)), TotalVacationDecimals = Dc(A(3)), TotalOther = Hm(A(4, 5, 6)), TotalOtherDecimals = Dc(A(4, 5, 6)),
-                SalaryType = "Hourly", TotalAmount = Dc((reg + pto + ot * 1.5) * u.Rate), Status = sheet ? new[] { 0, 2, 2, 4, 3, 4 }[TsStatus.GetValueOrDefault(Key(u, from))] : TcStatus.GetValueOrDefault(Key(u, from)),
+                SalaryType = "Hourly", TotalAmount = Dc((reg + pto + ot * 1.5) * u.Rate), Status = sheet ? new[] { 0, 2, 2, 4, 3, 4 }[TsStatus.GetValueOrDefault(Key(u, from))] : TotalsStatus(TcStatus.GetValueOrDefault(Key(u, from)), dev),
                 StartDateMls1970 = from.ToMls1970(), EndDateMls1970 = from.AddDays(6).ToMls1970(), Desviation = dev
             };
         }
