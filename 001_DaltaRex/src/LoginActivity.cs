@@ -60,6 +60,12 @@ namespace DaltaRex
 				tbPass.RequestFocus ();
 			}
 
+			// A company hosted on another server is signed in there; the app keeps using that server.
+			MelroRia.Client.NewServerFound = url => {
+				_preference.PutBoolean (DataStorageKeys.PREF_KEY_IS_SELF_HOSTED, true);
+				_preference.PutString (DataStorageKeys.PREF_KEY_SERVER_IP, url);
+			};
+
 			btnSignIn.Click += async (object sender, EventArgs e) => {
 				try {
 					// All three fields must be non-empty before any network call is made.

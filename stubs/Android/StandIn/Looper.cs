@@ -1,6 +1,7 @@
 // Part of the Android stand-in: the app's one UI thread (the platform's main looper). Every
-// post, RunOnUiThread and await of the app runs here; the phone waits until nothing is queued
-// and no async-void method of the app is still running.
+// post, RunOnUiThread and await of the app runs here; the phone waits until nothing is queued,
+// no async-void method of the app is still running and the shown activity is not blank (an
+// activity with no content that has not finished still works, as on a Task.Run of its own).
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
@@ -13,11 +14,12 @@ namespace Android.StandIn
 		readonly BlockingCollection<(SendOrPostCallback, object)> queue = new BlockingCollection<(SendOrPostCallback, object)> ();
 		Thread thread;
 		int pending, operations;
+		volatile bool blank;
 
 		Looper () { }
 
 		internal bool OnThread => Thread.CurrentThread == thread;
-		internal bool Idle => Volatile.Read (ref pending) == (OnThread ? 1 : 0) && Volatile.Read (ref operations) == 0;
+		internal bool Idle => Volatile.Read (ref pending) == (OnThread ? 1 : 0) && Volatile.Read (ref operations) == 0 && !blank;
 
 		public override void Post (SendOrPostCallback d, object state)
 		{
@@ -45,6 +47,7 @@ namespace Android.StandIn
 				} catch (Exception e) {
 					Sys.Crash (e);
 				} finally {
+					blank = Sys.Top is { IsFinishing: false } a && a.Decor.ChildCount == 0;
 					Interlocked.Decrement (ref pending);
 				}
 			}

@@ -1200,7 +1200,7 @@ namespace Selmevik.WebClient
         public async Task<UserInfo> GetAppTokenForMe(string requestId, string code, string url, string phoneID)
         {
             Utilities.StartRequest();
-            string newUrl = url + string.Format("requestId={0}&code={1}", requestId, code);
+            string newUrl = url + string.Format("requestId={0}&code={1}", requestId, Uri.EscapeDataString(code));
             try
             {
                 using (HttpClient client = new HttpClient())
