@@ -114,6 +114,14 @@ namespace Tests
         [Fact]
         public void TheManagerAndTheEmployeeTakeTurnsOnATimecardAndEachSeesTheOthersStatus()
         {
+            // The employee list loads its next page when its last row shows.
+            SignIn("chief", "chief1", "initech");
+            Phone.Drawer("Timecards");
+            Assert.Null(Phone.Find("lblMainText#20"));
+            Phone.LongPickRow("lvList", 19);
+            Assert.NotNull(Phone.Find("lblMainText#21"));
+            Phone.Drawer("Log off");
+
             OpenEmployeesTimecard("oka");
             Assert.Contains("\"Ben Okafor\"", Screen);
             Phone.Menu("timecard");
