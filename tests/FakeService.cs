@@ -15,14 +15,17 @@ namespace Tests
     sealed class FakeService : IDisposable
     {
         readonly HttpListener listener = new HttpListener();
-        public readonly string Url = "http://127.0.0.1:" + FreePort();
+        public readonly string Url;
         public readonly List<string> Requests = new List<string>();
         /// <summary>The status, the body and the headers as name, value, name, value...</summary>
         public Func<HttpListenerRequest, string, (int status, string body, string[] headers)> Reply =
             (req, body) => (200, "null", new string[0]);
 
-        public FakeService()
+        /// <param name="host">Another loopback address keeps a server apart from those that the
+        /// web client remembers from earlier sign-ins on a reused port.</param>
+        public FakeService(string host = "127.0.0.1")
         {
+            Url = "http://" + host + ":" + FreePort();
             listener.Prefixes.Add(Url + "/");
             listener.Start();
             Task.Run(Loop);

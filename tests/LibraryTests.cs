@@ -224,7 +224,7 @@ namespace Tests
         public async Task ALoginRedirectSignsInAtTheNewServerOnce()
         {
             MelroRia.Client.SetExceptionListener(new Listener());
-            using var second = new FakeService();
+            using var second = new FakeService("127.0.0.2");
             second.Reply = (req, body) => (200, "{\"FirstName\":\"Ana\"}", new[] { "X-AccessToken", "t2", "X-DisplaySetting", "20:42", "X-AdvanceScheduling", "True" });
             using var first = new FakeService { Reply = (req, body) => (404, "", new[] { "X-Mobile-Redirect", second.Url }) };
             string found = null;
@@ -237,7 +237,7 @@ namespace Tests
             Assert.Single(second.Requests);
 
             // A server that sends the login back to one already tried ends it.
-            using var loop = new FakeService();
+            using var loop = new FakeService("127.0.0.3");
             loop.Reply = (req, body) => (404, "", new[] { "X-Mobile-Redirect", loop.Url });
             Utilities.ServerIPAddress = loop.Url;
             Assert.False(await MelroRia.Client.PostAutenticateAsync("acme", "ana", "pw", "phone-1"));
