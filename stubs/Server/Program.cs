@@ -154,7 +154,8 @@ namespace StubServer
                 int pid = c.QI("ProjectId", -1);
                 return c.Me.Co.Jobs.Where(j => j.Project == Math.Max(pid, 0) && (!c.QB("JobsByUser") || c.Me.Jobs.Contains(j.Code))).Select(Store.Jcs).ToList();
             });
-            Api("GET", "projectprovider", c => c.Me.Co.Projects.Where(p => !c.QB("ProjectsByUser") || c.Me.Projects.Contains(p.Id)).Select(Store.Pvm).ToList());
+            Api("GET", "projectprovider", c => new[] { Store.NoProject() }
+                .Concat(c.Me.Co.Projects.Where(p => !c.QB("ProjectsByUser") || c.Me.Projects.Contains(p.Id)).Select(Store.Pvm)).ToList());
             Api("GET", "filterprovider", c =>
             {
                 List<Filter> L(bool on, IEnumerable<(string, string)> l) { return on ? l.Select(x => new Filter { Code = x.Item1, Description = x.Item2 }).ToList() : new List<Filter>(); }

@@ -254,13 +254,15 @@ namespace StubServer
             var last = Clocks.Where(k => k.Emp == u.Id).OrderBy(k => k.T).LastOrDefault();
             var cur = IsIn(u.Id) ? last : null;
             var jobs = u.Co.Jobs.Where(j => j.Travel == travel && j.Project == 0 && u.Jobs.Contains(j.Code)).Select(Jcs).ToList();
-            var projects = u.Co.Projects.Where(p => u.Projects.Contains(p.Id)).Select(Pvm).ToList();
+            var projects = new[] { NoProject() }.Concat(u.Co.Projects.Where(p => u.Projects.Contains(p.Id)).Select(Pvm)).ToList();
             return new ClockInOutInfo { TimeMls1970 = Now.ToMls1970(), LastPunchMls1970 = last == null ? 0 : last.T.ToMls1970(), IsIn = cur != null, Jobs = jobs, Projects = projects,
                 SelectedJobCode = jobs.FirstOrDefault(j => j.Code == cur?.Job), SelectedProject = projects.FirstOrDefault(p => p.ProjectId == cur?.Project) };
         }
 
         public static JobCodeStruct Jcs(Job j) { return new JobCodeStruct { Code = j.Code, Description = j.Name }; }
         public static ProjectVM Pvm(Proj p) { return new ProjectVM { ProjectId = p.Id, Description = p.Name }; }
+        // Project -1 is the choice of no project: its jobs are the internal ones.
+        public static ProjectVM NoProject() { return new ProjectVM { ProjectId = -1, Description = "No project" }; }
 
         public GeoPunchVM GeoPunches(U u, int period)
         {

@@ -1,9 +1,11 @@
 // Part of the Android stand-in: the app's one UI thread (the platform's main looper). Every
 // post, RunOnUiThread and await of the app runs here; the phone waits until nothing is queued,
 // no async-void method of the app is still running and the shown activity is not blank (an
-// activity with no content that has not finished still works, as on a Task.Run of its own).
+// activity with no content that has not finished still works, as on a Task.Run of its own) and
+// no web request of the app is under way (an un-awaited call still works).
 using System;
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.Threading;
 
 namespace Android.StandIn
@@ -13,13 +15,23 @@ namespace Android.StandIn
 		internal static readonly Looper Main = new Looper ();
 		readonly BlockingCollection<(SendOrPostCallback, object)> queue = new BlockingCollection<(SendOrPostCallback, object)> ();
 		Thread thread;
-		int pending, operations;
+		int pending, operations, requests;
 		volatile bool blank;
+		readonly ActivityListener http;
 
-		Looper () { }
+		Looper ()
+		{
+			http = new ActivityListener {
+				ShouldListenTo = s => s.Name == "System.Net.Http",
+				Sample = (ref ActivityCreationOptions<ActivityContext> o) => ActivitySamplingResult.PropagationData,
+				ActivityStarted = a => Interlocked.Increment (ref requests),
+				ActivityStopped = a => Interlocked.Decrement (ref requests)
+			};
+			ActivitySource.AddActivityListener (http);
+		}
 
 		internal bool OnThread => Thread.CurrentThread == thread;
-		internal bool Idle => Volatile.Read (ref pending) == (OnThread ? 1 : 0) && Volatile.Read (ref operations) == 0 && !blank;
+		internal bool Idle => Volatile.Read (ref pending) == (OnThread ? 1 : 0) && Volatile.Read (ref operations) == 0 && Volatile.Read (ref requests) == 0 && !blank;
 
 		public override void Post (SendOrPostCallback d, object state)
 		{
