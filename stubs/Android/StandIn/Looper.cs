@@ -16,6 +16,8 @@ namespace Android.StandIn
 		readonly BlockingCollection<(SendOrPostCallback, object)> queue = new BlockingCollection<(SendOrPostCallback, object)> ();
 		Thread thread;
 		int pending, operations, requests;
+		// When a web request last ended whose answer has not come back to this thread yet (0: none).
+		long answered;
 		volatile bool blank;
 		readonly ActivityListener http;
 
@@ -25,13 +27,14 @@ namespace Android.StandIn
 				ShouldListenTo = s => s.Name == "System.Net.Http",
 				Sample = (ref ActivityCreationOptions<ActivityContext> o) => ActivitySamplingResult.PropagationData,
 				ActivityStarted = a => Interlocked.Increment (ref requests),
-				ActivityStopped = a => Interlocked.Decrement (ref requests)
+				ActivityStopped = a => { Volatile.Write (ref answered, Environment.TickCount64); Interlocked.Decrement (ref requests); }
 			};
 			ActivitySource.AddActivityListener (http);
 		}
 
 		internal bool OnThread => Thread.CurrentThread == thread;
-		internal bool Idle => Volatile.Read (ref pending) == (OnThread ? 1 : 0) && Volatile.Read (ref operations) == 0 && Volatile.Read (ref requests) == 0 && !blank;
+		internal bool Idle => Volatile.Read (ref pending) == (OnThread ? 1 : 0) && Volatile.Read (ref operations) == 0 && Volatile.Read (ref requests) == 0 && !blank
+			&& (Volatile.Read (ref answered) is var t && (t == 0 || Environment.TickCount64 - t > 1000));
 
 		public override void Post (SendOrPostCallback d, object state)
 		{
@@ -41,6 +44,7 @@ namespace Android.StandIn
 					thread.Start ();
 				}
 			Interlocked.Increment (ref pending);
+			Volatile.Write (ref answered, 0);
 			queue.Add ((d, state));
 		}
 
