@@ -200,8 +200,10 @@ namespace StubServer
             return tc;
         }
 
-        /// <summary>A timecard's status (ENTimecardStatus) in the totals' codes: 0 working, 1 not submitted, 2 submitted, 3 approved, 4 denied.</summary>
-        static int TotalsStatus(int st, int dev) { return st == 0 ? (dev < 0 ? 1 : 0) : new[] { 0, 2, 2, 4, 3, 4 }[st]; }
+        /// <summary>A status (ENTimecardStatus) in the totals' codes: 0 working (a time sheet: pending), 1 not submitted, 2 submitted, 3 approved, 4 denied.</summary>
+        static readonly int[] TotalsCodes = { 0, 2, 2, 4, 3, 4 };
+        /// <summary>A timecard's status: a past period not yet acted on reads as not submitted.</summary>
+        static int TotalsStatus(int st, int dev) { return st == 0 ? (dev < 0 ? 1 : 0) : TotalsCodes[st]; }
 
         public TimeCardTotals Totals(U u, int dev, bool sheet)
         {
@@ -210,14 +212,13 @@ namespace StubServer
             double A(params int[] kinds) { return abs.Where(a => kinds.Contains(a.t.Kind)).Sum(a => a.q.Hours); }
             double worked = sheet ? Entries.Where(e => e.Emp == u.Id && e.Day >= from && e.Day < from.AddDays(7)).Sum(e => e.Hrs + e.Mins / 60.0) : Worked(u, from, from.AddDays(7));
             double reg = Math.Min(worked, 40), ot = worked - reg, pto = A(1, 2, 3, 4, 5, 6);
-            // A time sheet's status (ENTimecardStatus) in its totals' codes: 0 pending, 2 in progress, 3 approved, 4 rejected.
             return new TimeCardTotals
             {
                 TotalHours = Hm(worked + pto), TotalHoursDecimal = Dc(worked + pto), TotalRegular = Hm(reg), TotalRegularDecimals = Dc(reg), TotalOT = Hm(ot), TotalOTDecimals = Dc(ot),
                 TotalOT2 = Hm(0), TotalOT2Decimals = Dc(0), TotalLBP = Hm(0), TotalLBPDecimals = Dc(0), TotalOOS = Hm(0), TotalOOSDecimals = Dc(0),
                 TotalPTO = Hm(pto), TotalPTODecimals = Dc(pto), TotalSick = Hm(A(1)), TotalSickDecimals = Dc(A(1)), TotalHoliday = Hm(A(2)), TotalHolidayDecimals = Dc(A(2)),
                 TotalVacation = Hm(A(3)), TotalVacationDecimals = Dc(A(3)), TotalOther = Hm(A(4, 5, 6)), TotalOtherDecimals = Dc(A(4, 5, 6)),
-                SalaryType = "Hourly", TotalAmount = Dc((reg + pto + ot * 1.5) * u.Rate), Status = sheet ? new[] { 0, 2, 2, 4, 3, 4 }[TsStatus.GetValueOrDefault(Key(u, from))] : TotalsStatus(TcStatus.GetValueOrDefault(Key(u, from)), dev),
+                SalaryType = "Hourly", TotalAmount = Dc((reg + pto + ot * 1.5) * u.Rate), Status = sheet ? TotalsCodes[TsStatus.GetValueOrDefault(Key(u, from))] : TotalsStatus(TcStatus.GetValueOrDefault(Key(u, from)), dev),
                 StartDateMls1970 = from.ToMls1970(), EndDateMls1970 = from.AddDays(6).ToMls1970(), Desviation = dev
             };
         }
