@@ -317,7 +317,7 @@ namespace Selmevik.WebClient
                     }
                     // A client that has sent a request cannot change its BaseAddress, so a new one
                     // carries X-MobileId and either the handshake or Basic credentials unchanged.
-                    HttpClient redirected = new HttpClient { BaseAddress = new Uri(Utilities.CreateURL(String.Empty)), Timeout = client.Timeout };
+                    using HttpClient redirected = new HttpClient { BaseAddress = new Uri(Utilities.CreateURL(String.Empty)), Timeout = client.Timeout };
                     foreach (var h in client.DefaultRequestHeaders)
                         redirected.DefaultRequestHeaders.TryAddWithoutValidation(h.Key, h.Value);
                     if (await PostSendAuthRequestAsync(redirected))
