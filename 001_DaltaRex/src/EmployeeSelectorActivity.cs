@@ -83,6 +83,7 @@ namespace DaltaRex
                     departmentsFilter = new FilterGroup("Departments", filterReceiver.departments);
                     jobCodesFilter = new FilterGroup("Jobs", filterReceiver.jobs);
                     positionFilter = new FilterGroup("Positions", filterReceiver.positions);
+                    SupportInvalidateOptionsMenu();
                 }
 
                 footerView = LayoutInflater.Inflate(Resource.Layout.paging_progress, null);

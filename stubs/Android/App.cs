@@ -84,8 +84,6 @@ namespace Android.App
 			OnResume ();
 			Support.Resume ();
 			Platform.Resume ();
-			if (HasActionBar)
-				Sys.QueueMenu (this);
 		}
 
 		internal void Pause ()

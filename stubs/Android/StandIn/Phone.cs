@@ -77,14 +77,14 @@ namespace Android.StandIn
 		public static void LongPickRow (string listId, int index) => Do (() => List (listId).Pick (index, true));
 
 		// Chooses an options-menu item by id name or title; "home" is the action bar's up arrow.
-		// With no name, presses the menu key (the menu is made, nothing chosen).
+		// With no name, presses the menu key (where there is no action bar, the menu is made; nothing chosen).
 		public static void Menu (string itemId) => Do (() => {
 			var a = Activity ?? throw new PhoneException ("no activity is shown");
 			if (itemId == "home" || itemId == "up") {
 				Sys.SelectMenu (a, new MenuItem { ItemId = Android.Resource.Id.Home });
 				return;
 			}
-			if (!a.HasActionBar || string.IsNullOrEmpty (itemId))
+			if (!a.HasActionBar)
 				Sys.BuildMenu (a);
 			if (string.IsNullOrEmpty (itemId))
 				return;

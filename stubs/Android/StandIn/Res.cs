@@ -230,9 +230,11 @@ namespace Android.StandIn
 
 		internal static void InflateMenu (int id, Menu menu, Context context)
 		{
+			var made = new Dictionary<XElement, MenuItem> ();
 			foreach (var e in Load ("Menu", id).Descendants ().Where (x => x.Name.LocalName == "item")) {
 				var s = Attr (e, "id");
-				var item = new MenuItem { ItemId = s == null ? 0 : Id (s), Title = Text (Attr (e, "title")), Visible = Attr (e, "visible") != "false", ShowAs = Attr (e, "showAsAction") };
+				var item = made [e] = new MenuItem { ItemId = s == null ? 0 : Id (s), Title = Text (Attr (e, "title")), Visible = Attr (e, "visible") != "false", ShowAs = Attr (e, "showAsAction") };
+				item.Parent = e.Ancestors ().Where (x => x.Name.LocalName == "item").Select (x => made [x]).FirstOrDefault ();
 				if ((s = Attr (e, "actionViewClass")) != null)
 					item.ActionView = Create (Find (s) ?? typeof (ViewGroup), context);
 				menu.Items.Add (item);

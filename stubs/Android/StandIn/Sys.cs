@@ -219,8 +219,8 @@ namespace Android.StandIn
 				a.Focused = v;
 		}
 
-		// Options menu: made when the activity has an action bar (and again when invalidated),
-		// or when the phone presses the menu key.
+		// Options menu: made when the activity sets its action bar, and again when invalidated or
+		// when a fragment with a menu comes or goes; without an action bar, when the phone presses the menu key.
 
 		internal static void QueueMenu (Activity a)
 		{
@@ -350,7 +350,6 @@ namespace Android.StandIn
 			}
 			if (toBackStack)
 				back.Add (undo);
-			Sys.QueueMenu (Owner);
 		}
 
 		internal bool Pop ()
@@ -364,7 +363,6 @@ namespace Android.StandIn
 					Remove (op.F);
 				else
 					Add (op.F, op.Id, null);
-			Sys.QueueMenu (Owner);
 			return true;
 		}
 
@@ -388,6 +386,8 @@ namespace Android.StandIn
 			f.Created ();
 			if (Running)
 				Resume (f);
+			if (s.HasMenu)
+				Sys.QueueMenu (Owner);
 		}
 
 		internal void Remove (IFrag f)
@@ -404,6 +404,8 @@ namespace Android.StandIn
 			Frags.Remove (f);
 			f.Destroy ();
 			s.View = null;
+			if (s.HasMenu)
+				Sys.QueueMenu (Owner);
 		}
 
 		internal void Clear ()
@@ -471,7 +473,8 @@ namespace Android.StandIn
 			Items.Clear ();
 		}
 
-		public void RemoveItem (int id) => Items.RemoveAll (i => i.ItemId == id);
+		// An item goes with its submenu's items.
+		public void RemoveItem (int id) => Items.RemoveAll (i => i.ItemId == id || i.Parent?.ItemId == id);
 		public IMenuItem FindItem (int id) => Items.Find (i => i.ItemId == id);
 	}
 
@@ -481,6 +484,7 @@ namespace Android.StandIn
 		internal string Title, ShowAs;
 		internal bool Visible = true;
 		internal View ActionView;
+		internal MenuItem Parent;
 	}
 
 	// Shared preferences, kept in a JSON file (Phone.PrefsFile, else $STANDIN_PREFS, else a file
