@@ -5,7 +5,7 @@
 // no web request of the app is under way (an un-awaited call still works).
 using System;
 using System.Collections.Concurrent;
-using System.Diagnostics;
+using System.Diagnostics.Tracing;
 using System.Threading;
 
 namespace Android.StandIn
@@ -19,17 +19,27 @@ namespace Android.StandIn
 		// When a web request last ended whose answer has not come back to this thread yet (0: none).
 		long answered;
 		volatile bool blank;
-		readonly ActivityListener http;
+		readonly HttpEvents http = new HttpEvents ();
 
-		Looper ()
+		// HttpClient's own events: a request stops once its answer is read, just before the await
+		// that waits for it goes on.
+		sealed class HttpEvents : EventListener
 		{
-			http = new ActivityListener {
-				ShouldListenTo = s => s.Name == "System.Net.Http",
-				Sample = (ref ActivityCreationOptions<ActivityContext> o) => ActivitySamplingResult.PropagationData,
-				ActivityStarted = a => Interlocked.Increment (ref requests),
-				ActivityStopped = a => { Volatile.Write (ref answered, Environment.TickCount64); Interlocked.Decrement (ref requests); }
-			};
-			ActivitySource.AddActivityListener (http);
+			protected override void OnEventSourceCreated (EventSource source)
+			{
+				if (source.Name == "System.Net.Http")
+					EnableEvents (source, EventLevel.Informational);
+			}
+
+			protected override void OnEventWritten (EventWrittenEventArgs e)
+			{
+				if (e.EventName == "RequestStart")
+					Interlocked.Increment (ref Main.requests);
+				else if (e.EventName == "RequestStop") {
+					Volatile.Write (ref Main.answered, Environment.TickCount64);
+					Interlocked.Decrement (ref Main.requests);
+				}
+			}
 		}
 
 		internal bool OnThread => Thread.CurrentThread == thread;
