@@ -118,6 +118,7 @@ namespace Tests
             // Vacation may not go below zero: 3 days of 8 h against 16 h left.
             Phone.PickRow("lvList", 1);
             AssertShows("txt_requested_dates_detail TextView \"" + string.Join("; ", new[] { 10, 11, 12 }.Select(i => Day(i).ToString("MMM dd, yyyy"))) + "\"");
+            AssertShows("txt_hrequested_detail TextView \"24.00\"");
             Phone.Tap("btn_approve");
             Assert.Contains("not enough hours", Phone.Dialog.Message);
             Phone.DialogButton("positive");

@@ -248,7 +248,7 @@ namespace StubServer
                 if (!c.Me.Co.AbsenceTypes.Any(t => t.Id == r.Type) || r.Dates == null || r.Dates.Count == 0 || r.TotalHours <= 0)
                     return Bad;
                 var dates = r.Dates.Select(d => d.FromMls1970().Date).OrderBy(d => d).ToList();
-                c.Me.Co.Requests.Add(new Req { Id = int.Parse(s.NewId()), Emp = c.Me.Id, Type = r.Type, Hours = r.TotalHours, Note = r.Note, Dates = dates, AbsIds = dates.Select(d => long.Parse(s.NewId())).ToList(), Asked = Store.Now });
+                c.Me.Co.Requests.Add(new Req { Id = int.Parse(s.NewId()), Emp = c.Me.Id, Type = r.Type, Hours = r.TotalHours, Note = r.Note, Dates = dates, AbsIds = dates.Select(d => long.Parse(s.NewId())).ToList() });
                 return Ok;
             });
             Api("GET", "ecptohistory", c => c.Me.Co.Requests.Where(q => q.Emp == c.Me.Id).OrderByDescending(q => q.Id).Select(q => new AbsencesRequest { ID = q.Id, Dates = q.Dates.Select(d => d.ToMls1970()).ToList(),
@@ -262,7 +262,7 @@ namespace StubServer
                 return Page(c, co.Requests.Where(q => q.Status == "Pending").Select(q => (q, u: co.Users.First(x => x.Id == q.Emp), t: co.AbsenceTypes.First(x => x.Id == q.Type)))
                     .Where(x => name == "" || x.u.Name.Contains(name, StringComparison.OrdinalIgnoreCase))).Select(x => new AbsenceRequestListVM { ID = x.q.Id.ToString(), EmployeeName = x.u.Name,
                         AbsenceType = x.t.Name, HoursPerDay = Store.Dc(x.q.Hours), Hours_Available = Store.Dc(s.Available(x.u, x.t.Id)), TotalHours = Store.Dc(x.q.Hours * x.q.Dates.Count),
-                        Dates = string.Join("; ", x.q.Dates.Select(d => d.ToString("MMM dd, yyyy"))), Requested = x.q.Asked.ToString("MMM dd, yyyy"), Reason = x.q.Note, Dates_Count = x.q.Dates.Count,
+                        Dates = string.Join("; ", x.q.Dates.Select(d => d.ToString("MMM dd, yyyy"))), Requested = Store.Dc(x.q.Hours * x.q.Dates.Count), Reason = x.q.Note, Dates_Count = x.q.Dates.Count,
                         AbsenceIds = x.q.AbsIds, AllowNegativeValues = x.t.Negative }).ToList();
             });
             Api("POST", "ecabsencerequestsapprove", c =>

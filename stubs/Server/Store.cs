@@ -54,7 +54,6 @@ namespace StubServer
         public List<int> Days;
         public List<DateTime> Dates;
         public List<long> AbsIds;
-        public DateTime Asked;
     }
 
     /// <summary>One punch. A user's punches in time order alternate in, out, in, out.</summary>
@@ -109,7 +108,6 @@ namespace StubServer
                     q.Id = next++;
                     q.Dates = q.Days.Select(d => today.AddDays(d)).ToList();
                     q.AbsIds = q.Dates.Select(d => (long)next++).ToList();
-                    q.Asked = today.AddDays(-1);
                 }
                 foreach (var u in co.Users.Where(u => u.History))
                 {
@@ -281,7 +279,7 @@ namespace StubServer
             return Scheds.Where(s => s.Emp == u.Id && s.Start >= from && s.Start < to && !abs.Any(a => a.d == s.Start.Date))
                 .Select(s => new ScheduleReceiver { Id = s.Id, StartDateTime = s.Start.ToMls1970(), EndDateTime = s.End.ToMls1970(), ShiftName = "Shift " + u.Shift, AbsenceHours = -1, Location = loc,
                     Job = job?.Name, Project = u.Co.Projects.FirstOrDefault(p => p.Id == job?.Project)?.Name })
-                .Concat(abs.Select(a => new ScheduleReceiver { Id = "A" + a.q.Id, StartDateTime = a.d.ToMls1970(), EndDateTime = a.d.ToMls1970(), ShiftName = a.t.Name, AbsenceHours = (float)a.q.Hours, Location = loc }))
+                .Concat(abs.Select(a => new ScheduleReceiver { Id = a.q.AbsIds[a.q.Dates.IndexOf(a.d)].ToString(), StartDateTime = a.d.ToMls1970(), EndDateTime = a.d.ToMls1970(), ShiftName = a.t.Name, AbsenceHours = (float)a.q.Hours, Location = loc }))
                 .ToList();
         }
 
