@@ -80,18 +80,23 @@ namespace Tests
             Phone.Drawer("My schedule");
             Assert.Equal(Week(0), Phone.Activity.Title);
             AssertShows("lblStartDate TextView \"09:00 AM - \"");
-            var thisWeek = Screen;
             Phone.Menu("WeeklyScheduleNext");
             Assert.Equal(Week(1), Phone.Activity.Title);
             AssertShows("tvMonthDay TextView \"" + WeekStart.AddDays(8).ToString("dd") + "\"");
+            // ana's approved absence, three days ago: its row shows and takes a tap
+            bool lastWeek = DateTime.Today.AddDays(-3) < WeekStart;
             Phone.Menu("WeeklyScheduleBack");
-            Phone.Menu("WeeklyScheduleBack");
-            Assert.Equal(Week(-1), Phone.Activity.Title);
-            // ana's approved absence, three days ago
-            Assert.Contains("lblLocationCard TextView \"Personal\"", DateTime.Today.AddDays(-3) < WeekStart ? Screen : thisWeek);
+            if (lastWeek)
+                Phone.Menu("WeeklyScheduleBack");
+            Assert.Equal(Week(lastWeek ? -1 : 0), Phone.Activity.Title);
+            var rows = Screen.Substring(0, Screen.IndexOf("lblLocationCard TextView \"Personal\""));
+            Phone.PickRow("weekly_list", Regex.Matches(rows, "tvWeekDay").Count - 1);
+            Assert.Empty(Phone.Crashes);
 
             Phone.Menu("WeeklyScheduleBack");
             Phone.Menu("WeeklyScheduleBack");
+            if (!lastWeek)
+                Phone.Menu("WeeklyScheduleBack");
             AssertShows("imgNoSchedule ImageView @drawable/iclock_sin_reloj");
             await server.StopAsync();
             Phone.Menu("WeeklyScheduleNext");
@@ -119,6 +124,8 @@ namespace Tests
             Assert.IsType<EmployeeSelectorActivity>(Phone.Activity);
             Assert.Equal(2, Rows("android.Text1"));
             AssertShows("\"Ben Okafor\"");
+            AssertShows("action_filter \"Filter\", menu_filter_department \"Departments\", menu_filter_position \"Positions\"");
+            Phone.Menu("action_filter");
             Phone.Menu("menu_filter_position");
             Phone.DialogItem("Technician");
             Phone.DialogButton("positive");
