@@ -84,6 +84,8 @@ namespace Tests
         [InlineData(ENUserRole.Employee, Status.DisapprovedByEmployee, true, Status.Pending)]
         [InlineData(ENUserRole.Admin, Status.ApprovedByEmployee, true, Status.Reviewed)]
         [InlineData(ENUserRole.Admin, Status.ApprovedByManager, false, Status.Pending)]
+        [InlineData(ENUserRole.Employee, Status.DisapprovedByEmployee, false, Status.Pending)]
+        [InlineData(ENUserRole.Admin, Status.DisapprovedByEmployee, false, Status.Pending)]
         public async Task TimecardUndoSendsTheStatusTheRulesGive(ENUserRole role, Status status, bool canEdit, Status sent)
         {
             using var service = new FakeService();
@@ -183,6 +185,7 @@ namespace Tests
             Assert.Equal(1797238800000L, local.ToMls1970());
             Assert.Equal(new DateTime(2026, 12, 14, 9, 0, 0), 1797238800000L.FromMls1970());
             Assert.Equal(new DateTime(2026, 12, 14), Converters.FromMls1970(1797238800000L, true));
+            Assert.Equal("12/14/2026", local.ToString(Utilities.GetDateFormat(), System.Globalization.CultureInfo.InvariantCulture));
         }
     }
 
@@ -221,6 +224,16 @@ namespace Tests
         }
 
         [Fact]
+        public async Task TheAbsenceRequestListAsksForTheChosenFilters()
+        {
+            using var service = new FakeService { Reply = (req, body) => (200, "[]", new string[0]) };
+            Utilities.ServerIPAddress = service.Url;
+            var filters = new List<FilterGroup> { new FilterGroup("Departments", new List<Filter> { new Filter { Code = "D1" } }, new[] { true }) };
+            await MelroRia.Client.GetAbsencesRequestsListAsync(filters, "ana", 1, 20);
+            Assert.Contains("Name=ana&Departments[0]=D1 ", service.Requests.Single());
+        }
+
+        [Fact]
         public async Task ALoginRedirectSignsInAtTheNewServerOnce()
         {
             MelroRia.Client.SetExceptionListener(new Listener());
@@ -243,6 +256,18 @@ namespace Tests
             Assert.False(await MelroRia.Client.PostAutenticateAsync("acme", "ana", "pw", "phone-1"));
             Assert.Single(loop.Requests);
             MelroRia.Client.NewServerFound = null;
+        }
+    }
+
+    public class EmployeeTests
+    {
+        [Fact]
+        public void EmployeesAreEqualByIdAndNeverToNullOrAnotherType()
+        {
+            Employee ana = new Employee { EmployeeID = "7" }, none = null;
+            Assert.True(ana == new Employee { EmployeeID = "7" } && ana.Equals(new Employee { EmployeeID = "7" }));
+            Assert.True(ana != none && none != ana && none == null);
+            Assert.False(ana.Equals(null) || ana.Equals("7"));
         }
     }
 

@@ -30,7 +30,7 @@ namespace PelriTra{
             int hours = Convert.ToInt32((value.Days * 24) + value.Hours);
             // The sign is taken from the components, because Math.Abs removes it from the printed
             // numbers.
-            return String.Format("{0}{1}:{2:00}", (value.Minutes < 0 || value.Hours < 0) ? "-" : String.Empty, Math.Abs(hours), Math.Abs(value.Minutes));
+            return String.Format("{0}{1}:{2:00}", (value.Minutes < 0 || value.Hours < 0 || value.Days < 0) ? "-" : String.Empty, Math.Abs(hours), Math.Abs(value.Minutes));
 		}
 
         public static String DecimalHoursToString(this double hours)

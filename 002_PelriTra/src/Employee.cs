@@ -14,24 +14,22 @@ namespace PelriTra
 		public string FullName { get; set; }
 
 		/// <summary>
-		/// Equality uses EmployeeID only, and both operands are dereferenced, so comparing against
-		/// null throws.
+		/// Equality uses EmployeeID only; null equals only null.
 		/// </summary>
 		public static bool operator == (Employee emp1, Employee emp2)
 		{
-			return (emp1.EmployeeID == emp2.EmployeeID);
+			return ReferenceEquals (emp1, emp2) || (!ReferenceEquals (emp1, null) && !ReferenceEquals (emp2, null) && emp1.EmployeeID == emp2.EmployeeID);
 		}
 
 		public static bool operator != (Employee emp1, Employee emp2)
 		{
-			return (emp1.EmployeeID != emp2.EmployeeID);
+			return !(emp1 == emp2);
 		}
 
 		public override bool Equals (object emp)
 		{
-			// Casts without a type check, so passing an object that is not an Employee throws.
 			// GetHashCode is not overridden to match.
-			return EmployeeID == ((Employee)emp).EmployeeID;
+			return emp is Employee other && EmployeeID == other.EmployeeID;
 		}
 	}
 }

@@ -179,7 +179,8 @@ namespace PelriTra
                     status = (int)ENTimecardStatus.Pending;
                 }
                 if (timecard.Status == (int)ENTimecardStatus.DisapprovedByEmployee
-                    && timecard.EnumUserEditTimecardPermition == ENUserEditTimecardPermition.Yes)
+                    || (timecard.Status == (int)ENTimecardStatus.ApprovedByEmployee
+                    && timecard.EnumUserEditTimecardPermition == ENUserEditTimecardPermition.No))
                 {
                     status = (int)ENTimecardStatus.Pending;
                 }
@@ -204,7 +205,8 @@ namespace PelriTra
                     status = (int)ENTimecardStatus.Pending;
                 }
 
-                if (timecard.Status == (int)ENTimecardStatus.ApprovedByEmployee
+                if ((timecard.Status == (int)ENTimecardStatus.ApprovedByEmployee
+                    || timecard.Status == (int)ENTimecardStatus.DisapprovedByEmployee)
                     && timecard.EnumUserEditTimecardPermition == ENUserEditTimecardPermition.No)
                 {
                     status = (int)ENTimecardStatus.Pending;

@@ -43,13 +43,9 @@ namespace PelriTra
                         return String.Format("{0}{1}", ServerIPAddress, methodConstUrl);
                 }
 
-                /// <summary>
-                /// The name is not URL-escaped, so characters such as &amp; or = in it would split
-                /// the query.
-                /// </summary>
                 public static string CreateURLPaginationFilter(string url, string name_or_id, int page, int maxPerPage)
                 {
-                        return Utilities.CreateURL(url) + String.Format("?Page={0}&MaxPerPage={1}&Name={2}", page, maxPerPage, name_or_id);
+                        return Utilities.CreateURL(url) + String.Format("?Page={0}&MaxPerPage={1}&Name={2}", page, maxPerPage, WebUtility.UrlEncode(name_or_id));
                 }
 
 
@@ -256,7 +252,7 @@ namespace PelriTra
 
                 public static string GetDateFormat()
                 {
-                        return "MM/dd/YYYY";
+                        return "MM/dd/yyyy";
                 }
 
                 #endregion

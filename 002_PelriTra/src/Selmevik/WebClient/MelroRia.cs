@@ -376,6 +376,10 @@ namespace Selmevik.WebClient
         public async Task<List<AbsenceRequestListVM>> GetAbsencesRequestsListAsync(List<FilterGroup> filters, string name_or_id, int page, int maxPerPage)
         {
             string url = Utilities.CreateURLPaginationFilter("/api/employee/ecabsencerequestsapprove", name_or_id, page, maxPerPage);
+            if (filters != null && filters.Count(i => i != null) > 0 && Utilities.FormatFilterGroups(filters) != String.Empty)
+            {
+                url += "&" + Utilities.FormatFilterGroups(filters);
+            }
             return await GetRequestAbsencesRequestsListAsync(url);
         }
 
