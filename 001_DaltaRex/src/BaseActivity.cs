@@ -203,10 +203,10 @@ namespace DaltaRex
 		}
 		public bool CheckMockLocationsEnabled()
 		{
-			// Always false from API 23 (M) onward, and also false when any installed app requests
-			// the mock location permission; only the AllowMockLocation setting equal to 1 counts.
+			// Always false from API 23 (M) onward; before it, true when the AllowMockLocation setting
+			// is 1 and an installed app requests the mock location permission.
 			return Build.VERSION.SdkInt < BuildVersionCodes.M &&
-				(!areThereMockPermissionApps () &&
+				(areThereMockPermissionApps () &&
 				 Android.Provider.Settings.Secure.GetInt (this.ContentResolver, Android.Provider.Settings.Secure.AllowMockLocation) == 1);
 		}
 		public bool areThereMockPermissionApps()

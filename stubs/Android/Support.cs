@@ -183,7 +183,7 @@ namespace Android.Support.V4.Widget
 		public SwipeRefreshLayout (Context context, IAttributeSet attrs) : base (context) { }
 
 		public virtual bool CanChildScrollUp () => false;
-		public void SetColorSchemeColors (params int[] colors) { }
+		public void SetColorSchemeResources (params int[] colorResIds) { }
 		public event EventHandler Refresh;
 		public bool Refreshing { get; set; }
 

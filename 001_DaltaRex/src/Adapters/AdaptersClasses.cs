@@ -272,9 +272,6 @@ namespace DaltaRex.Adapters
             {
                 holder = new PtoHistoryItemHolder();
                 convertView = context.LayoutInflater.Inflate(Resource.Layout.PtoHistoryRowLayout, null);
-                // Unlike the other adapters, background is set only when the row is first
-                // inflated. A recycled row keeps the colour of the position it was created for.
-                convertView.ECSetBackgroundColor(position);
 
                 holder.LblAbsenceType = convertView.FindViewById<TextView>(Resource.Id.lblAbsenceType);
                 holder.LblAbsenceStatus = convertView.FindViewById<TextView>(Resource.Id.lblAbsenceStatus);
@@ -288,6 +285,7 @@ namespace DaltaRex.Adapters
             }
             else
                 holder = (PtoHistoryItemHolder)convertView.Tag;
+            convertView.ECSetBackgroundColor(position);
 
             AbsencesRequest requestItem = this.items[position];
 
@@ -386,13 +384,10 @@ namespace DaltaRex.Adapters
                 holder.TextView1.SetTextSize(ComplexUnitType.Dip, 20);
 
                 convertView.Tag = holder;
-
-                // Background colour is set only at inflate time, so recycled rows keep their first
-                // position's shading.
-                convertView.ECSetBackgroundColor(position);
             }
             else
                 holder = (EmployeeHolder)convertView.Tag;
+            convertView.ECSetBackgroundColor(position);
 
             holder.TextView1.Text = this.items[position]+"";
 

@@ -101,6 +101,7 @@ namespace DaltaRex.Adapters
 			}
 			else
 			{
+				txtSubtitle.Visibility = ViewStates.Visible;
 				txtSubtitle.Text = item.Subtitle;
 			}
 			imgIcon.SetImageResource(item.ImageId);

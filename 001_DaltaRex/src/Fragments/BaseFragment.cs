@@ -68,7 +68,7 @@ namespace DaltaRex.Fragments
 					isRefreshable = true;
 
 					Refresher = view.FindViewById<Android.Support.V4.Widget.SwipeRefreshLayout> (refresherId);
-					Refresher.SetColorSchemeColors (Resource.Color.SelmeVikBlue, Resource.Color.SelmeVikDark, Resource.Color.SelmeVik_Red, Resource.Color.SelmeVik_LightBlue);
+					Refresher.SetColorSchemeResources (Resource.Color.SelmeVikBlue, Resource.Color.SelmeVikDark, Resource.Color.SelmeVik_Red, Resource.Color.SelmeVik_LightBlue);
 
 					Refresher.Refresh += async(object sender, EventArgs e) => {
 							try {
@@ -77,9 +77,12 @@ namespace DaltaRex.Fragments
 								// a second pull during the await is also ignored.
 								if ((!isRefreshing) && (lastRefreshTime).AddSeconds(10)<DateTime.Now) {
 									lastRefreshTime=DateTime.Now;
-									isRefreshing = true;							    
-							        await Refresh();
-							        isRefreshing = false;
+									isRefreshing = true;
+									try {
+										await Refresh();
+									} finally {
+										isRefreshing = false;
+									}
 							    }
 							} finally {
 								// Always clears the spinner, even when the pull was ignored or

@@ -336,27 +336,27 @@ namespace DaltaRex.Fragments
             lblTimePeriod.SetTextColor(colorIsLink);
 
             lblRegHours.Text = string.IsNullOrEmpty(_timeCard.TotalRegular) ? "00:00" : _timeCard.TotalRegular.Trim();
-            // A value that is empty or contains "00:00" is shown dimmed. Other values are shown
+            // A value that is empty or "00:00" is shown dimmed. Other values are shown
             // full gray.
-            lblRegHours.SetTextColor(string.IsNullOrEmpty(_timeCard.TotalRegular) || _timeCard.TotalRegular.Contains("00:00".Trim()) ? colorIsNotLink : colorIsLink);
+            lblRegHours.SetTextColor(string.IsNullOrEmpty(_timeCard.TotalRegular) || _timeCard.TotalRegular.Trim() == "00:00" ? colorIsNotLink : colorIsLink);
 
             lblOvertime.Text = string.IsNullOrEmpty(_timeCard.TotalOT) ? "00:00" : _timeCard.TotalOT.Trim(); ;
-            lblOvertime.SetTextColor(string.IsNullOrEmpty(_timeCard.TotalOT) || _timeCard.TotalOT.Contains("00:00".Trim()) ? colorIsNotLink : colorIsLink);
+            lblOvertime.SetTextColor(string.IsNullOrEmpty(_timeCard.TotalOT) || _timeCard.TotalOT.Trim() == "00:00" ? colorIsNotLink : colorIsLink);
 
             lblVacation.Text = string.IsNullOrEmpty(_timeCard.TotalVacation) ? "00:00" : _timeCard.TotalVacation;
-            lblVacation.SetTextColor(string.IsNullOrEmpty(_timeCard.TotalVacation) || _timeCard.TotalVacation.Contains("00:00".Trim()) ? colorIsNotLink : colorIsLink);
+            lblVacation.SetTextColor(string.IsNullOrEmpty(_timeCard.TotalVacation) || _timeCard.TotalVacation.Trim() == "00:00" ? colorIsNotLink : colorIsLink);
 
             lblSick.Text = string.IsNullOrEmpty(_timeCard.TotalSick) ? "00:00" : _timeCard.TotalSick.Trim(); ;
             lblSick.SetTextColor
-                (string.IsNullOrEmpty(_timeCard.TotalSick) || _timeCard.TotalSick.Contains("00:00".Trim()) ? colorIsNotLink : colorIsLink);
+                (string.IsNullOrEmpty(_timeCard.TotalSick) || _timeCard.TotalSick.Trim() == "00:00" ? colorIsNotLink : colorIsLink);
 
 
             lblHoliday.Text = string.IsNullOrEmpty(_timeCard.TotalHoliday) ? "00:00" : _timeCard.TotalHoliday.Trim();
             lblHoliday.SetTextColor
-                (string.IsNullOrEmpty(_timeCard.TotalHoliday) || _timeCard.TotalHoliday.Contains("00:00".Trim()) ? colorIsNotLink : colorIsLink);
+                (string.IsNullOrEmpty(_timeCard.TotalHoliday) || _timeCard.TotalHoliday.Trim() == "00:00" ? colorIsNotLink : colorIsLink);
 
             lblOther.Text = string.IsNullOrEmpty(_timeCard.TotalOther) ? "00:00" : _timeCard.TotalOther.Trim();
-            lblOther.SetTextColor(string.IsNullOrEmpty(_timeCard.TotalOther) || _timeCard.TotalOther.Contains("00:00".Trim()) ? colorIsNotLink : colorIsLink);
+            lblOther.SetTextColor(string.IsNullOrEmpty(_timeCard.TotalOther) || _timeCard.TotalOther.Trim() == "00:00" ? colorIsNotLink : colorIsLink);
 
             lblTotHours.Text = string.IsNullOrEmpty(_timeCard.TotalHours) ? "00:00" : _timeCard.TotalHours.Trim();
 
