@@ -80,15 +80,15 @@ namespace DaltaRex.Fragments
 		#region Private Methods
 
 		/// <summary>
-		/// Uses the first log whose TimeIn parses. TryParse sets the out value to MinValue on
-		/// failure, so with no parsable log this returns MinValue, not Now.
+		/// Uses the first log whose TimeIn parses; with no parsable log this returns Now.
 		/// </summary>
 		DateTime SelectDefaultTime ()
 		{
 			var _defaultTime = DateTime.Now;
+			DateTime timeIn;
 			foreach (var log in _shift.Logs) {
-				if (DateTime.TryParse (log.TimeIn, out _defaultTime)) {
-					return _defaultTime;
+				if (DateTime.TryParse (log.TimeIn, out timeIn)) {
+					return timeIn;
 				}
 			}
 			return _defaultTime;
