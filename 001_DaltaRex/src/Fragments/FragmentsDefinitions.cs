@@ -333,23 +333,23 @@ namespace DaltaRex.Fragments
             lblTimePeriod.SetTextColor(greyColor);
             lblRegHours.Text = (String.IsNullOrEmpty(_timeCard.TotalRegular) ? "00:00" : _timeCard.TotalRegular.TrimStart(' '));
             // A value of "00:00", or a missing one, is drawn in translucent grey so non-zero
-            // totals stand out. This is a substring test, so "100:00" also counts.
-            lblRegHours.SetTextColor(String.IsNullOrEmpty(_timeCard.TotalRegular) || _timeCard.TotalRegular.Contains("00:00".TrimStart(' ')) ? lightGreyColor : greyColor);
+            // totals stand out.
+            lblRegHours.SetTextColor(String.IsNullOrEmpty(_timeCard.TotalRegular) || _timeCard.TotalRegular.TrimStart(' ') == "00:00" ? lightGreyColor : greyColor);
 
             lblOvertime.Text = (String.IsNullOrEmpty(_timeCard.TotalOT) ? "00:00" : _timeCard.TotalOT.TrimStart(' '));
-            lblOvertime.SetTextColor(String.IsNullOrEmpty(_timeCard.TotalOT) || _timeCard.TotalOT.Contains("00:00".TrimStart(' ')) ? lightGreyColor : greyColor);
+            lblOvertime.SetTextColor(String.IsNullOrEmpty(_timeCard.TotalOT) || _timeCard.TotalOT.TrimStart(' ') == "00:00" ? lightGreyColor : greyColor);
 
-            lblVacation.Text = String.IsNullOrEmpty(_timeCard.TotalVacation) ? "00:00" : _timeCard.TotalVacation;
-            lblVacation.SetTextColor(String.IsNullOrEmpty(_timeCard.TotalVacation) || _timeCard.TotalVacation.Contains("00:00".TrimStart(' ')) ? lightGreyColor : greyColor);
+            lblVacation.Text = String.IsNullOrEmpty(_timeCard.TotalVacation) ? "00:00" : _timeCard.TotalVacation.TrimStart(' ');
+            lblVacation.SetTextColor(String.IsNullOrEmpty(_timeCard.TotalVacation) || _timeCard.TotalVacation.TrimStart(' ') == "00:00" ? lightGreyColor : greyColor);
 
             lblSick.Text = String.IsNullOrEmpty(_timeCard.TotalSick) ? "00:00" : _timeCard.TotalSick.TrimStart(' ');
-            lblSick.SetTextColor(String.IsNullOrEmpty(_timeCard.TotalSick) || _timeCard.TotalSick.Contains("00:00".TrimStart(' ')) ? lightGreyColor : greyColor);
+            lblSick.SetTextColor(String.IsNullOrEmpty(_timeCard.TotalSick) || _timeCard.TotalSick.TrimStart(' ') == "00:00" ? lightGreyColor : greyColor);
 
             lblHoliday.Text = String.IsNullOrEmpty(_timeCard.TotalHoliday) ? "00:00" : _timeCard.TotalHoliday.TrimStart(' ');
-            lblHoliday.SetTextColor(String.IsNullOrEmpty(_timeCard.TotalHoliday) || _timeCard.TotalHoliday.Contains("00:00".TrimStart(' ')) ? lightGreyColor : greyColor);
+            lblHoliday.SetTextColor(String.IsNullOrEmpty(_timeCard.TotalHoliday) || _timeCard.TotalHoliday.TrimStart(' ') == "00:00" ? lightGreyColor : greyColor);
 
             lblOther.Text = String.IsNullOrEmpty(_timeCard.TotalOther) ? "00:00" : _timeCard.TotalOther.TrimStart(' ');
-            lblOther.SetTextColor(String.IsNullOrEmpty(_timeCard.TotalOther) || _timeCard.TotalOther.Contains("00:00".TrimStart(' ')) ? lightGreyColor : greyColor);
+            lblOther.SetTextColor(String.IsNullOrEmpty(_timeCard.TotalOther) || _timeCard.TotalOther.TrimStart(' ') == "00:00" ? lightGreyColor : greyColor);
 
             lblTotHours.Text = String.IsNullOrEmpty(_timeCard.TotalHours) ? "00:00" : _timeCard.TotalHours.TrimStart(' ');
 
