@@ -1,5 +1,5 @@
 // Stand-in of the Android API (Mono.Android): Android.Content, Android.Content.PM, Android.OS,
-// Android.Net, Android.Provider, Android.Util, Android.Telephony, Android.Locations, and the
+// Android.Net, Android.Provider, Android.Util, Android.Telephony, Android.Locations, Android.Content.Res, and the
 // namespaces the app imports without using (Android.Text, Android.Webkit).
 using System;
 using System.Collections.Generic;
@@ -16,8 +16,8 @@ namespace Android.Content
 		public const string AlarmService = "alarm";
 		public const string CameraService = "camera";
 
-		public string GetString (int resId) => Res.String (resId);
-		public string GetText (int resId) => Res.String (resId);
+		public string GetString (int resId) => StandIn.Res.String (resId);
+		public string GetText (int resId) => StandIn.Res.String (resId);
 		public Java.Lang.Object GetSystemService (string name) => Sys.Service (name);
 		public ContentResolver ContentResolver => Sys.Resolver;
 		public PM.PackageManager PackageManager => Sys.Packages;
@@ -110,6 +110,11 @@ namespace Android.Content
 		ISharedPreferencesEditor Remove (string key);
 		bool Commit ();
 	}
+}
+
+namespace Android.Content.Res
+{
+	public class ColorStateList : Java.Lang.Object { }
 }
 
 namespace Android.Content.PM

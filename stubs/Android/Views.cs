@@ -304,6 +304,8 @@ namespace Android.Widget
 		public event EventHandler<EditorActionEventArgs> EditorAction;
 
 		public void SetTextColor (Color color) { }
+		public void SetTextColor (Android.Content.Res.ColorStateList colors) { }
+		public Android.Content.Res.ColorStateList TextColors { get; } = new Android.Content.Res.ColorStateList ();
 		public void SetTextSize (ComplexUnitType unit, float size) { }
 		public void SetTypeface (Typeface tf, TypefaceStyle style) { }
 
