@@ -104,6 +104,10 @@ namespace DaltaRex.Adapters
             if (log == null)
                 return view;
 
+            // A recycled row may still carry the cross-day colour of the record it showed before;
+            // the in-time label keeps the default colour.
+            holder.lblTimeOut.SetTextColor(holder.lblTimeIn.TextColors);
+
             if (DateTime.TryParse(log.TimeIn, out tin))
             {
                 holder.lblTimeIn.Text = DateToString(tin);
@@ -130,6 +134,8 @@ namespace DaltaRex.Adapters
 
                         if (String.IsNullOrEmpty(log.IdTimeOut))
                             holder.lblTimeOut.Text = _context.GetText(Resource.String.Open);
+                        else
+                            holder.lblTimeOut.Text = DateToString(tout);
                     }
                 }
                 else
