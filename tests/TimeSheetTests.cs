@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Android.StandIn;
 using Android.Widget;
+using Microsoft.Extensions.DependencyInjection;
+using StubServer;
 using Xunit;
 
 namespace Tests
@@ -12,6 +15,16 @@ namespace Tests
         static int Minutes(string hm) => hm.Split(':').Select(int.Parse).Aggregate((h, m) => h * 60 + m);
 
         static int Rows => ((ListView)Phone.Find("timesheetDetails_listview_log")).Adapter.Count;
+
+        /// <summary>The server refuses the calls that the steps make, as for an expired session, and knows the sign-in again after them.</summary>
+        void Refused(Action steps)
+        {
+            var store = server.Services.GetRequiredService<Store>();
+            var tokens = new Dictionary<string, U>(store.Tokens);
+            lock (store) store.Tokens.Clear();
+            steps();
+            lock (store) foreach (var t in tokens) store.Tokens[t.Key] = t.Value;
+        }
 
         /// <summary>Last week's details of the signed-in user, or of the employee searched for.</summary>
         void OpenLastWeek(string user, string password, string employee = null)
@@ -78,6 +91,8 @@ namespace Tests
         {
             OpenLastWeek("ana", "ana1");
             int rows = Rows;
+            Refused(() => { Phone.Tap("imgDelete"); Phone.DialogButton("positive"); });
+            Assert.Equal(rows, Rows);
             Phone.Tap("imgDelete");
             Assert.Equal("Delete entry", Phone.Dialog.Title);
             Phone.DialogButton("positive");

@@ -80,9 +80,12 @@ namespace DaltaRex
                 MyActivity.ShowMessage(Resource.String.TimeSheetEntry_DeleteTitle, Resource.String.TimeSheetEntry_DeleteMessage, Resource.String.Message_OK, async (a, b) =>
                 {
                     // The delete sends the whole timesheet back with the chosen entry removed from
-                    // the local list. Desviation and ProjectId are set on the same object before
-                    // posting.
+                    // the local list; a failed post puts it back. Desviation and ProjectId are set
+                    // on the same object before posting.
                     _timeSheeWrap.Desviation = this._currentPos;
+                    var entries = _timeSheeWrap.Entries;
+                    int index = entries.FindIndex(x => x.Identificator == identificator);
+                    var removed = entries.FindAll(x => x.Identificator == identificator);
                     _timeSheeWrap.Entries.RemoveAll(x => x.Identificator == identificator);
                     _timeSheeWrap.ProjectId = -1;
                     var editSuccess = await MelroRia.Client.PostAddTimeSheetAsync(_timeSheeWrap);
@@ -100,6 +103,10 @@ namespace DaltaRex
                         });
 
                         this.MyActivity.ShowMessageSnackbar(Resource.String.TimeSheetEntry_DeleteSuccess);
+                    }
+                    else if (index >= 0)
+                    {
+                        entries.InsertRange(index, removed);
                     }
 
                 });
