@@ -129,6 +129,12 @@ namespace Tests
             Assert.Equal("The date must be inside the time sheet period.", Phone.Snackbar);
             Phone.Tap("txtDate");
             Phone.DialogDate(sunday.Year, sunday.Month, sunday.Day);
+            Refused(() => Phone.Tap("btnProject"));
+            Phone.DialogButton("negative");
+            Assert.Null(Phone.Find("pnlLoading"));
+            Refused(() => Phone.Tap("txtJob"));
+            Phone.DialogButton("negative");
+            Assert.Null(Phone.Find("pnlLoading"));
             Phone.Tap("btnProject");
             Phone.DialogItem("Harbor Bridge");
             Phone.Tap("txtJob");

@@ -211,6 +211,7 @@ namespace DaltaRex
             }
             catch (Exception ex)
             {
+                ShowLoading(false);
                 ECExceptionManager.ECPrintException(ex, this.Context);
             }
         }
@@ -238,6 +239,7 @@ namespace DaltaRex
             }
             catch (Exception ex)
             {
+                ShowLoading(false);
                 ECExceptionManager.ECPrintException(ex, this.Context);
             }
         }
