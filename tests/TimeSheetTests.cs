@@ -154,6 +154,7 @@ namespace Tests
             Phone.Tap("txtNote");
             Phone.Type("EditText", "Checked the rails");
             Phone.DialogButton("positive");
+            Refused(() => Phone.Menu("btnSaveTimeSheet"));
             Phone.Menu("btnSaveTimeSheet");
 
             Assert.Equal(rows + 1, Rows);

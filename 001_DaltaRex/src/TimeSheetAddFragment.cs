@@ -429,7 +429,7 @@ namespace DaltaRex
                     MyActivity.ShowMessageSnackbarError(Resource.String.notfy_filed);
                     return;
                 }
-                if (!IsEditView)
+                if (!IsEditView && !TimeSheetWrap.Entries.Contains(SelectedTimeSheet))
                     TimeSheetWrap.Entries.Add(SelectedTimeSheet);
                                     
                 ShowLoading(true);
