@@ -294,13 +294,15 @@ namespace DaltaRex
             nupMinutes = customView.FindViewById<NumberPicker>(Resource.Id.nupMinutes);
             nupMinutes.DescendantFocusability = DescendantFocusability.BlockDescendants;
             nupMinutes.MinValue = 0;
-            nupMinutes.MaxValue = 60;
+            nupMinutes.MaxValue = 59;
             nupMinutes.Value = SelectedTimeSheet.Mins;
             return customView;
         }
 
         void TxtQuantity_Click(object sender, EventArgs e)
         {
+            if (!CanEditButtons)
+                return;
             EditText tex = new EditText(Context);
 
             ShowMessage(Resource.String.edit_timesheet_quantity, null, delegate (object sender2, DialogClickEventArgs e2)
