@@ -29,7 +29,10 @@ namespace Tests
         public void TheStartLinkOpensTheSchedulingAppsRequestLinkWithTheCodesHash()
         {
             UseServer(Url);
-            Assert.NotEqual("", StartHandOver());
+            string hash = StartHandOver();
+            string code = new ECPreference(Phone.Activity).GetString("key_sha");
+            Assert.Matches("^[A-Za-z0-9_-]{43}$", code);
+            Assert.Equal(hash, Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(code))));
             Assert.IsType<LogInActivity>(Phone.Activity);
         }
 

@@ -203,7 +203,7 @@ namespace DaltaRex
             byte[] randomBytes = new byte[32];
             rngCryptoServiceProvider.GetBytes(randomBytes);
 
-            string encryptedString = System.Text.Encoding.UTF8.GetString(randomBytes);
+            string encryptedString = Convert.ToBase64String(randomBytes).TrimEnd('=').Replace('+', '-').Replace('/', '_');
 
             return encryptedString;
         }
