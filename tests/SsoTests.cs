@@ -67,6 +67,15 @@ namespace Tests
             Phone.OpenLink(completed);
             Assert.IsType<LogInActivity>(Phone.Activity);
             AssertShows("Single sign-on failed");
+
+            // The code goes only to the app's own server, and a failed sign-in shows the error.
+            Phone.DialogButton("positive");
+            using (var other = new FakeService())
+            {
+                Phone.OpenLink(completed.Replace(Url, other.Url));
+                Assert.Empty(other.Requests);
+            }
+            AssertShows("Single sign-on failed");
         }
 
         [Fact]

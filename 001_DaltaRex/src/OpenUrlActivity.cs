@@ -93,14 +93,14 @@ namespace DaltaRex
                 query = WebUtility.UrlDecode(query);
                 string[] strings = query.Replace("?requestId=", "").Split(new[] { "&serverUrl=" }, StringSplitOptions.None);
                 string requestId = strings[0];
-                string requestUrl = strings[1];
+                string requestUrl = strings.Length > 1 ? strings[1] : null;
                 string code = GetString("key_sha");
 
                 Task.Run(async () =>
                 {
                 	try
                 	{
-						UserInfo user = await MelroRia.Client.GetAppTokenForMe(requestId, code, requestUrl + "/api/sso/login?", GetDeviceID());
+						UserInfo user = IsAppServer(requestUrl) ? await MelroRia.Client.GetAppTokenForMe(requestId, code, requestUrl + "/api/sso/login?", GetDeviceID()) : null;
 
 						if (user != null)
 						{
@@ -152,6 +152,13 @@ namespace DaltaRex
 
                 }
             });
+        }
+
+        // The verifier code goes only to the server the app signs in to.
+        private bool IsAppServer(string url)
+        {
+            Uri server;
+            return Uri.TryCreate(url, UriKind.Absolute, out server) && Uri.Compare(server, new Uri(Utilities.ServerIPAddress), UriComponents.SchemeAndServer, UriFormat.SafeUnescaped, StringComparison.OrdinalIgnoreCase) == 0;
         }
 
         private void SetString(string data, string IdPref)
