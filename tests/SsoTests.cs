@@ -37,7 +37,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ARequestLinkWhileSignedInOpensTheCompletedLinkAndWithoutATokenTheLoginScreen()
+        public async Task ARequestLinkWhileSignedInOpensTheCompletedLinkAndWithoutATokenTheLoginScreen()
         {
             UseServer(Url);
             Phone.OpenLink("ec://sso/request?code=ABC");
@@ -49,10 +49,15 @@ namespace Tests
             Phone.OpenLink("ec://sso/request?code=ABC");
             Assert.Matches("^ewfm://sso/completed\\?requestId=\\w+&serverUrl=" + Regex.Escape(Url) + "$", Opened);
             Assert.IsType<MainActivity>(Phone.Activity);
+
+            await server.StopAsync();
+            Phone.OpenLink("ec://sso/request?code=ABC");
+            Assert.IsType<LogInActivity>(Phone.Activity);
+            AssertShows("Single sign-on failed");
         }
 
         [Fact]
-        public void ACompletedLinkSignsInWithTheStoredCodeAndAWrongRequestIdShowsTheSsoError()
+        public async Task ACompletedLinkSignsInWithTheStoredCodeAndAWrongRequestIdShowsTheSsoError()
         {
             SignIn("ana", "ana1");
             Phone.OpenLink("ec://sso/request?code=" + StartHandOver());
@@ -75,6 +80,11 @@ namespace Tests
                 Phone.OpenLink(completed.Replace(Url, other.Url));
                 Assert.Empty(other.Requests);
             }
+            AssertShows("Single sign-on failed");
+            Phone.DialogButton("positive");
+            await server.StopAsync();
+            Phone.OpenLink(completed);
+            Assert.IsType<LogInActivity>(Phone.Activity);
             AssertShows("Single sign-on failed");
         }
 

@@ -57,7 +57,15 @@ namespace DaltaRex
                 
                 Task.Run(async () =>
                 {
-                    SsoToken ssoToken = await MelroRia.Client.GetAutenticationTokenForEWFM(code);
+                    SsoToken ssoToken = null;
+                    try
+                    {
+                        ssoToken = await MelroRia.Client.GetAutenticationTokenForEWFM(code);
+                    }
+                    catch (System.Exception e)
+                    {
+                        // a failed request shows the login view below
+                    }
                     if (ssoToken != null)
                     {
                         RunOnUiThread(() =>
@@ -128,7 +136,7 @@ namespace DaltaRex
 						}
                     }
                     catch (Exception e){
-                        // ignore
+                        ShowLoginView();
                     }; 
                 });
             }
