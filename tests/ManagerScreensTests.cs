@@ -104,7 +104,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AddTimeSendsThePickedTimeForTheChosenEmployeesAndTheirTimecardShowsIt()
+        public async Task AddTimeSendsThePickedTimeForTheChosenEmployeesAndTheirTimecardShowsIt()
         {
             SignIn("manager", "manager1");
             Phone.SetLocation(40.75, -73.99);
@@ -140,10 +140,24 @@ namespace Tests
             Assert.Equal("06:30", Phone.Text("AddTimeFragment_lblTimeValue"));
             Phone.Tap("AddTimeFragment_btnAddTime");
             Assert.NotNull(Phone.Snackbar);
+            // Leaving for the scheduling app and coming back clears the form again.
+            Phone.Tap("AddTimeFragment_btnProjects");
+            Phone.DialogItem("City Library");
+            Phone.Drawer("Scheduling");
+            Assert.Equal("Select a project", Phone.Text("AddTimeFragment_btnProjects"));
             Phone.Drawer("Timecards");
             Phone.Drawer("Ben Okafor");
             Phone.Menu("timecard");
             AssertShows("tvInTime TextView \"06:30 AM\"");
+
+            // Without the server time the form still takes a picked time.
+            await server.StopAsync();
+            Phone.Drawer("Add time");
+            Phone.DialogButton("positive");
+            Phone.Tap("AddTimeFragment_lblTimeValue");
+            Phone.DialogTime(6, 30);
+            Assert.Empty(Phone.Crashes);
+            Assert.Equal("06:30", Phone.Text("AddTimeFragment_lblTimeValue"));
         }
 
         [Fact]

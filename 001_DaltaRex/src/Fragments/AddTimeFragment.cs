@@ -284,7 +284,7 @@ namespace DaltaRex.Fragments
 			                      {
 				// Picking a time stops the ticking, so the chosen time stays fixed. The seconds
 				// come from the device clock.
-				timer.Stop ();
+				timer?.Stop ();
 				PunchTime = new DateTime (PunchTime.Year, PunchTime.Month, PunchTime.Day, 
 					timeSetEvenArgs.HourOfDay, timeSetEvenArgs.Minute, DateTime.Now.Second);
 				lblTime.Text = PunchTime.ToString ("hh:mm");
@@ -314,7 +314,10 @@ namespace DaltaRex.Fragments
 		{
 			base.OnResume ();
 			if(fromResutlActivity)
+			{
+				fromResutlActivity = false;
 				return;
+			}
 			await ClearSelection ();
 			fromResutlActivity = false;
 			layout_addtime.Visibility = ViewStates.Visible;
@@ -364,7 +367,8 @@ namespace DaltaRex.Fragments
 				// Each tick moves PunchTime on by one minute. Elapsed runs off the UI thread, so
 				// the labels are updated through RunOnUiThread.
 				PunchTime = PunchTime.AddMinutes (1);
-				PunchTime.AddMilliseconds ((DateTime.Now - lastTime).TotalMilliseconds - 60000);
+				PunchTime = PunchTime.AddMilliseconds ((DateTime.Now - lastTime).TotalMilliseconds - 60000);
+				lastTime = DateTime.Now;
 				MyActivity.RunOnUiThread (() => 
 					{
 						lblDate.Post (() => lblDate.Text = PunchTime.ToLongDateString ());
@@ -379,6 +383,10 @@ namespace DaltaRex.Fragments
 		{
 			base.OnDestroy ();
 			HideKeyBoard ();
+			if (timer != null)
+			{
+				timer.Stop ();
+			}
 		}
 	}
 }
