@@ -428,11 +428,12 @@ namespace DaltaRex.Fragments
             {
                 // After the first tick, every interval is a full 60000 ms.
                 this.timer.Interval = DaltaRex.Fragments.TravelTimeFragment.MINUTES_TO_MILISECONDS;//60 sec
-                // Each tick moves the captured server-based time forward by one minute, instead of
-                // reading DateTime.Now.
+                // Each tick moves the captured server-based time forward by one minute, corrected by
+                // how far the tick came from a minute after the last one.
                 baseTime = baseTime.AddMinutes(1);
                 var ms = (DateTime.Now - lastTime).TotalMilliseconds - DaltaRex.Fragments.TravelTimeFragment.MINUTES_TO_MILISECONDS;
-                baseTime.AddMilliseconds(ms);
+                baseTime = baseTime.AddMilliseconds(ms);
+                this.lastTime = DateTime.Now;
 
                 // Timer.Elapsed fires on a thread-pool thread, so views can only be updated
                 // through the UI thread.
