@@ -84,7 +84,7 @@ namespace Tests
         [InlineData(ENUserRole.Employee, Status.DisapprovedByEmployee, true, Status.Pending)]
         [InlineData(ENUserRole.Admin, Status.ApprovedByEmployee, true, Status.Reviewed)]
         [InlineData(ENUserRole.Admin, Status.ApprovedByManager, false, Status.Pending)]
-        [InlineData(ENUserRole.Employee, Status.DisapprovedByEmployee, false, Status.Pending)]
+        [InlineData(ENUserRole.Employee, Status.DisapprovedByEmployee, false, Status.Reviewed)]
         [InlineData(ENUserRole.Admin, Status.DisapprovedByEmployee, false, Status.Pending)]
         public async Task TimecardUndoSendsTheStatusTheRulesGive(ENUserRole role, Status status, bool canEdit, Status sent)
         {

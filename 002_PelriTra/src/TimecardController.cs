@@ -179,10 +179,17 @@ namespace PelriTra
                     status = (int)ENTimecardStatus.Pending;
                 }
                 if (timecard.Status == (int)ENTimecardStatus.DisapprovedByEmployee
-                    || (timecard.Status == (int)ENTimecardStatus.ApprovedByEmployee
-                    && timecard.EnumUserEditTimecardPermition == ENUserEditTimecardPermition.No))
+                    && timecard.EnumUserEditTimecardPermition == ENUserEditTimecardPermition.Yes)
                 {
                     status = (int)ENTimecardStatus.Pending;
+                }
+                if ((timecard.Status == (int)ENTimecardStatus.ApprovedByEmployee
+                    || timecard.Status == (int)ENTimecardStatus.DisapprovedByEmployee)
+                    && timecard.EnumUserEditTimecardPermition == ENUserEditTimecardPermition.No)
+                {
+                    // Without edit permission the manager reviewed the timecard, so undoing the
+                    // employee's decision returns it to Reviewed.
+                    status = (int)ENTimecardStatus.Reviewed;
                 }
             }
 
