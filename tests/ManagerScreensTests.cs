@@ -28,7 +28,7 @@ namespace Tests
         }
 
         [Fact]
-        public void WhoIsInSearchesTheEmployeesAndShowsTheDayOfOne()
+        public async Task WhoIsInSearchesTheEmployeesAndShowsTheDayOfOne()
         {
             SignIn("manager", "manager1");
             var time = PunchIn();
@@ -47,10 +47,19 @@ namespace Tests
             Phone.Drawer("Maria Lopez");
             Assert.Equal(time, Phone.Text("whoIsInTimeIn"));
             Assert.Equal("Not available", Phone.Text("whoIsInTimeOut"));
+
+            // a search that fails leaves the rows shown, and a tap opens the one it shows
+            Phone.Back();
+            await server.StopAsync();
+            Phone.Type("search_general", "Okafor");
+            Phone.DialogButton("positive");
+            Phone.Drawer("Maria Lopez");
+            Assert.Empty(Phone.Crashes);
+            Assert.Equal("Maria Lopez", Shown<WhoIsInDetailsFragment>().SelectedEmployeeIn.Name);
         }
 
         [Fact]
-        public void GeoPunchesShowTheWeeksPunchesAndNextStopsAtThisWeek()
+        public async Task GeoPunchesShowTheWeeksPunchesAndNextStopsAtThisWeek()
         {
             string Week(int w) => WeekStart.AddDays(7 * w).ToString("MMM dd", CultureInfo.InvariantCulture) + " - " + WeekStart.AddDays(7 * w + 6).ToString("MMM dd", CultureInfo.InvariantCulture);
             SignIn("manager", "manager1");
@@ -70,6 +79,15 @@ namespace Tests
             Assert.Equal(Week(0), Phone.Activity.Title);
             Phone.Menu("action_geo_punch_user_back");
             Assert.Equal(Week(-1), Phone.Activity.Title);
+
+            // a search that fails leaves the rows shown, and a tap opens the one it shows
+            Phone.Back();
+            await server.StopAsync();
+            Phone.Type("search_general", "Okafor");
+            Phone.DialogButton("positive");
+            Phone.Drawer("Maria Lopez");
+            Assert.Empty(Phone.Crashes);
+            Assert.NotNull(Shown<GeoPuncDetailsFragment>());
         }
 
         [Fact]
@@ -150,8 +168,16 @@ namespace Tests
             Phone.Menu("timecard");
             AssertShows("tvInTime TextView \"06:30 AM\"");
 
-            // Without the server time the form still takes a picked time.
+            // a search that fails leaves the rows shown, and a tap opens the one it shows
+            Phone.Drawer("Timecards");
             await server.StopAsync();
+            Phone.Type("search_general", "Silva");
+            Phone.DialogButton("positive");
+            Phone.Drawer("Ben Okafor");
+            Assert.Empty(Phone.Crashes);
+            Assert.Equal("Ben Okafor", Phone.Activity.Title);
+
+            // Without the server time the form still takes a picked time.
             Phone.Drawer("Add time");
             Phone.DialogButton("positive");
             Phone.Tap("AddTimeFragment_lblTimeValue");

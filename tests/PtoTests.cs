@@ -170,7 +170,12 @@ namespace Tests
             // Holding the last row scrolls it into view; the list has no long-press action.
             Phone.LongPickRow("lvList", 19);
             Assert.Equal(23, Waiting().Length);
+            // a search that fails leaves the rows shown, and a tap opens the one it shows
+            await server.StopAsync();
+            Phone.Type("search_general", "ana");
+            Phone.DialogButton("positive");
             Phone.PickRow("lvList", 22);
+            Assert.Empty(Phone.Crashes);
             AssertShows("txt_reason_detail TextView \"r19\"");
         }
     }

@@ -93,8 +93,9 @@ namespace DaltaRex
 
                 ListView.ItemClick += (object sender, AdapterView.ItemClickEventArgs itemclickEvenArgs) =>
                     {
-                        // The clicked row index is used directly as the index into employees.
-                        Employee employee = employees[itemclickEvenArgs.Position];
+                        // The clicked row index is used as the index into the shown adapter's rows, as
+                        // a refresh replaces employees before its page has loaded.
+                        Employee employee = adapter.items[itemclickEvenArgs.Position];
                         if (selectedEmployees.Contains(employee))
                         {
                             selectedEmployees.Remove(employee);

@@ -19,8 +19,8 @@ namespace DaltaRex.Fragments
 {
 	/// <summary>
 	/// Paged list of absence requests. Pages are fetched one at a time and appended to
-	/// _listAbsenceRequests, which is also the list the adapter shows. A row click indexes that
-	/// same list, so it must stay in step with the adapter.
+	/// _listAbsenceRequests, which is also the list the adapter shows once the page is in. A row
+	/// click indexes the adapter's rows, as a refresh replaces the list before its page has loaded.
 	/// </summary>
 	public class AbsenceRequestsFragment : BaseFragment, IPagedListViewContainer
 	{
@@ -72,7 +72,7 @@ namespace DaltaRex.Fragments
 		{
 			ECExceptionManager.ECSetBackgroundColorClick(e);
 
-      AbsenceRequestListVM selectedItem = _listAbsenceRequests [e.Position];
+      AbsenceRequestListVM selectedItem = ((AbsenceRequestsApproveListAdapter)_ltvAbsenceRequests.Adapter) [e.Position];
       MyActivity.ShowFragment (new AbsenceRequestDetailsFragment () {SelectedRequest = selectedItem});
 		}
 

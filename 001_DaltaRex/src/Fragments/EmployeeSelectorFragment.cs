@@ -45,7 +45,7 @@ namespace DaltaRex.Fragments
 
     private void lvEmployees_ItemClick(object sender, AdapterView.ItemClickEventArgs e)
     {
-			// A negative position, such as a header row, has no matching item in _employees, so
+			// A negative position, such as a header row, has no matching row in the adapter, so
 			// the click is ignored.
 			if (e.Position < 0)
 			{
@@ -53,7 +53,9 @@ namespace DaltaRex.Fragments
 			}
 			ECExceptionManager.ECSetBackgroundColorClick(e);
 
-      Employee selectedItem = _employees [e.Position];
+      // The adapter's rows are indexed, as a refresh replaces _employees before its page has
+      // loaded.
+      Employee selectedItem = ((EmployeeSimpleListAdapter)lvEmployees.Adapter) [e.Position];
 			MyActivity.ShowFragment (new TimecardContainerFragment () {SelectedEmployeeId = selectedItem.EmployeeID, employeeName = selectedItem.FullName});
 		}
 

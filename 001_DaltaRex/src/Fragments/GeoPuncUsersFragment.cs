@@ -43,9 +43,9 @@ namespace DaltaRex.Fragments
             if (e.Position < 0) return;
 
             ECExceptionManager.ECSetBackgroundColorClick(e);
-            // The position indexes _employees directly because the adapter is built from this same
-            // list.
-            string employeeID = _employees[e.Position].EmployeeID;
+            // The position indexes the adapter's rows, as a refresh replaces _employees before its
+            // page has loaded.
+            string employeeID = ((EmployeeSimpleListAdapter)lvEmployees.Adapter)[e.Position].EmployeeID;
             MyActivity.ShowFragment(new GeoPuncDetailsFragment() { _employeeID = employeeID });
         }
 

@@ -19,7 +19,7 @@ namespace DaltaRex.Fragments
 {
 	/// <summary>
 	/// Paged list of who is in today. Pages are appended to _listEmployeesIn, the same list the
-	/// adapter shows and that row clicks index into.
+	/// adapter shows once the page is in; row clicks index the adapter's rows.
 	/// </summary>
 	public class WhoIsInFragment : BaseFragment, IPagedListViewContainer
 	{
@@ -68,7 +68,7 @@ namespace DaltaRex.Fragments
 		{
 			ECExceptionManager.ECSetBackgroundColorClick(e);
 
-			EmployeeDayStatusVM selectedItem = _listEmployeesIn [e.Position];
+			EmployeeDayStatusVM selectedItem = ((WhoIsInSimpleListAdapter)_ltvWhoIsIn.Adapter) [e.Position];
 			MyActivity.ShowFragment (new WhoIsInDetailsFragment () {SelectedEmployeeIn = selectedItem});
 		}
 
