@@ -159,7 +159,13 @@ namespace DaltaRex
                     jobCodesFilter = new FilterGroup("Jobs", new List<Filter> { new Filter { Code = jobCodeSelected, Description = projectSelected } }, new[] { true });
                 }
 
+                var list = employees;
                 List<Employee> result = await Selmevik.WebClient.MelroRia.Client.GetEmployeesAddTimeAsync(new List<FilterGroup> { departmentsFilter, jobCodesFilter, positionFilter }, searchQuery, this.currentPage, this.pageSize);
+                // A refresh during the await started a new list; this page belongs to the old one.
+                if (list != employees)
+                {
+                    return await GetEmployees();
+                }
                 // The page counter advances even when the call returned nothing, so the next
                 // request asks for the following page.
                 currentPage++;

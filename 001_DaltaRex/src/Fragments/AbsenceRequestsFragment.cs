@@ -56,8 +56,7 @@ namespace DaltaRex.Fragments
 
     /// <summary>
     /// Starts over from page 1 with a fresh list. If a load is still running, isLoading makes
-    /// AddNewPage skip this call, so the reset list can stay empty until the next scroll or
-    /// refresh.
+    /// AddNewPage skip this call, and that load fetches page 1 for the fresh list instead.
     /// </summary>
     public override async System.Threading.Tasks.Task Refresh()
     {
@@ -87,7 +86,13 @@ namespace DaltaRex.Fragments
 
         // currentPage is 1-based and moves up only after the await returns. Page 1 with pageSize
         // 20 asks for rows 1 to 20.
+        var list = _listAbsenceRequests;
         var result = await MelroRia.Client.GetAbsencesRequestsListAsync (null, searchQuery, currentPage, pageSize);
+        // A refresh during the await started a new list; this page belongs to the old one.
+        if (list != _listAbsenceRequests)
+        {
+          return await GetAbsenceRequestsList();
+        }
         //Await the load time to increase the page counter and determine if we must load more data
         currentPage++;
         // A short page ends paging. With pageSize 20, a page of 7 rows sets LastRowReached, and so

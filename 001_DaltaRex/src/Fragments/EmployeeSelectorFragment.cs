@@ -68,7 +68,8 @@ namespace DaltaRex.Fragments
     }
 
     /// <summary>
-    /// Starts from page 1 with an empty list. If a load is still running, this call does nothing.
+    /// Starts from page 1 with an empty list. If a load is still running, that load fetches page 1
+    /// for the new list instead.
     /// </summary>
     public override async System.Threading.Tasks.Task Refresh()
     {
@@ -89,7 +90,13 @@ namespace DaltaRex.Fragments
 				}
 
         // currentPage is 1-based and increases only after a successful await.
+        var employees = _employees;
         var result = await MelroRia.Client.GetEmployeesAsync(null, searchQuery, currentPage, pageSize);
+        // A refresh during the await started a new list; this page belongs to the old one.
+        if (employees != _employees)
+        {
+          return await getUsers();
+        }
         //Await the load time to increase the page counter and determine if we must load more data
         currentPage++;
         // Fewer rows than pageSize, or a null result, means this was the last page. With pageSize

@@ -59,7 +59,7 @@ namespace DaltaRex.Fragments
         public override async Task Refresh()
         {
             // A refresh restarts paging from page 1 with an empty list, and clears LastRowReached
-            // so that AddNewPage will run.
+            // so that AddNewPage will run; if a load is still running, that load fetches page 1.
             currentPage = 1;
             LastRowReached = false;
             _employees = new List<Employee>();
@@ -72,7 +72,10 @@ namespace DaltaRex.Fragments
             {
                 if (_employees == null) _employees = new List<Employee>();
 
+                var employees = _employees;
                 var lst = await Selmevik.WebClient.MelroRia.Client.GetEmployeesAsync(null, searchQuery, currentPage, pageSize);
+                // A refresh during the await started a new list; this page belongs to the old one.
+                if (employees != _employees) return await getUsers();
 
                 // The page counter advances even when the call returns nothing. LastRowReached
                 // then stops further requests.

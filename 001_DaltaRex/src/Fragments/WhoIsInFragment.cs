@@ -53,7 +53,8 @@ namespace DaltaRex.Fragments
     }
 
     /// <summary>
-    /// Starts over from page 1 with a fresh list. The call is skipped while a load is in progress.
+    /// Starts over from page 1 with a fresh list. While a load is in progress, that load fetches
+    /// page 1 for the fresh list instead.
     /// </summary>
     public override async System.Threading.Tasks.Task Refresh()
     {
@@ -83,7 +84,13 @@ namespace DaltaRex.Fragments
 
         // currentPage is 1-based and moves up only after the call returns, so a failed call leaves
         // the counter alone, as the throw skips the increment.
+        var list = _listEmployeesIn;
         var result = await MelroRia.Client.GetEmployeesInAsync(searchQuery, currentPage, pageSize);
+        // A refresh during the await started a new list; this page belongs to the old one.
+        if (list != _listEmployeesIn)
+        {
+          return await getEmployeesIn();
+        }
         //Await the load time to increase the page counter and determine if we must load more data
         currentPage++;
         // A page shorter than pageSize, or a null page, marks the end. With pageSize 20, a page of
