@@ -187,7 +187,7 @@ namespace Tests
         }
 
         [Fact]
-        public void WhoIsInAndTheEmployeePickerLoadTheNextPageAtTheEndAndSelectAllChecksEveryRow()
+        public async Task WhoIsInAndTheEmployeePickerLoadTheNextPageAtTheEndAndSelectAllChecksEveryRow()
         {
             SignIn("chief", "chief1", "initech");
             Phone.Drawer("Who is in");
@@ -204,6 +204,19 @@ namespace Tests
             Assert.Equal(22, Rows("android.Text1 CheckedTextView \\[x\\]"));
             Phone.Menu("action_done");
             Assert.StartsWith("22 ", Phone.Text("AddTimeFragment_btnEmployees"));
+
+            // offline: a failed search leaves the rows shown, select all fails without a crash,
+            // and a tap checks the row it shows
+            Phone.Tap("AddTimeFragment_btnEmployees");
+            await server.StopAsync();
+            Phone.Type("searchView", "Okafor");
+            Phone.DialogButton("positive");
+            Phone.Tap("ctv_toggle_all");
+            Phone.DialogButton("positive");
+            Phone.PickRow("lv_employees", 1);
+            Assert.Empty(Phone.Crashes);
+            Phone.Menu("action_done");
+            Assert.StartsWith("1 ", Phone.Text("AddTimeFragment_btnEmployees"));
         }
     }
 }

@@ -116,15 +116,29 @@ namespace DaltaRex
                     {
                         // Select all asks the server for every employee matching the current
                         // filters, not just the pages already loaded, and ignores the search text.
-                        selectedEmployees = await Selmevik.WebClient.MelroRia.Client.GetEmployeesAddTimeAsync(new List<FilterGroup> { departmentsFilter, jobCodesFilter, positionFilter });
+                        try
+                        {
+                            selectedEmployees = await Selmevik.WebClient.MelroRia.Client.GetEmployeesAddTimeAsync(new List<FilterGroup> { departmentsFilter, jobCodesFilter, positionFilter });
+                        }
+                        catch (Exception ex)
+                        {
+                            // A failed call leaves the selection as it was and the box unchecked.
+                            chtvSelectAll.Checked = false;
+                            ex.ECPrintException(this);
+                        }
                     }
                     else
                     {
                         selectedEmployees = new List<Employee>();
                     }
 
-                    this.adapter.SelectedItems = selectedEmployees;
-                    this.adapter.NotifyDataSetChanged();
+                    // Before the first page has loaded there is no adapter yet; it is then made
+                    // with these selections.
+                    if (this.adapter != null)
+                    {
+                        this.adapter.SelectedItems = selectedEmployees;
+                        this.adapter.NotifyDataSetChanged();
+                    }
                 };
                     
             }
