@@ -260,21 +260,20 @@ namespace DaltaRex
 		{
 			menu.Clear();
 			MenuInflater.Inflate(Resource.Menu.menuEmployees, menu);
-			// Only the first matching branch runs, so at most one filter submenu item is hidden
-			// even if several groups are empty.
+			// Every empty filter group, and a preset job code, hides its own submenu item.
 			if (departmentsFilter == null && jobCodesFilter == null && positionFilter == null)
 			{
 				menu.RemoveItem(Resource.Id.action_filter);
 			}
-			else if (departmentsFilter == null || departmentsFilter.Filters.Count == 0)
+			if (departmentsFilter == null || departmentsFilter.Filters.Count == 0)
 			{
 				menu.RemoveItem(Resource.Id.menu_filter_department);
 			}
-			else if (jobCodePreset || jobCodesFilter == null || jobCodesFilter.Filters.Count == 0)
+			if (jobCodePreset || jobCodesFilter == null || jobCodesFilter.Filters.Count == 0)
 			{
 				menu.RemoveItem(Resource.Id.menu_filter_jobcode);
 			}
-			else if (positionFilter == null || positionFilter.Filters.Count == 0)
+			if (positionFilter == null || positionFilter.Filters.Count == 0)
 			{
 				menu.RemoveItem(Resource.Id.menu_filter_position);
 			}
