@@ -27,7 +27,7 @@ namespace DaltaRex
 	{
 		private CheckedTextView chtvSelectAll;
 		private List<Employee> employees;
-		private List<Employee> selectedEmployees;
+		private List<Employee> selectedEmployees = new List<Employee>();
 		private EmployeeListAdapter adapter;
 		public ListView ListView { get; private set; }
 		private FilterGroup departmentsFilter, jobCodesFilter, positionFilter;
