@@ -176,6 +176,8 @@ namespace Tests
             Phone.Drawer("Ben Okafor");
             Assert.Empty(Phone.Crashes);
             Assert.Equal("Ben Okafor", Phone.Activity.Title);
+            while (Phone.Dialog.Title != null)
+                Phone.DialogButton("positive");
 
             // Without the server time the form still takes a picked time.
             Phone.Drawer("Add time");
