@@ -50,9 +50,7 @@ namespace Tests
 
             // a search that fails leaves the rows shown, and a tap opens the one it shows
             Phone.Back();
-            await server.StopAsync();
-            Phone.Type("search_general", "Okafor");
-            Phone.DialogButton("positive");
+            await SearchOffline("Okafor");
             Phone.Drawer("Maria Lopez");
             Assert.Empty(Phone.Crashes);
             Assert.Equal("Maria Lopez", Shown<WhoIsInDetailsFragment>().SelectedEmployeeIn.Name);
@@ -82,9 +80,7 @@ namespace Tests
 
             // a search that fails leaves the rows shown, and a tap opens the one it shows
             Phone.Back();
-            await server.StopAsync();
-            Phone.Type("search_general", "Okafor");
-            Phone.DialogButton("positive");
+            await SearchOffline("Okafor");
             Phone.Drawer("Maria Lopez");
             Assert.Empty(Phone.Crashes);
             Assert.NotNull(Shown<GeoPuncDetailsFragment>());
@@ -170,9 +166,7 @@ namespace Tests
 
             // a search that fails leaves the rows shown, and a tap opens the one it shows
             Phone.Drawer("Timecards");
-            await server.StopAsync();
-            Phone.Type("search_general", "Silva");
-            Phone.DialogButton("positive");
+            await SearchOffline("Silva");
             Phone.Drawer("Ben Okafor");
             Assert.Empty(Phone.Crashes);
             Assert.Equal("Ben Okafor", Phone.Activity.Title);

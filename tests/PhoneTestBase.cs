@@ -61,5 +61,13 @@ namespace Tests
         }
 
         protected static void AssertShows(string text) => Assert.Contains(text, Screen);
+
+        /// <summary>The service stops, then a search for the text fails and its alert is closed.</summary>
+        protected async Task SearchOffline(string text)
+        {
+            await server.StopAsync();
+            Phone.Type("search_general", text);
+            Phone.DialogButton("positive");
+        }
     }
 }

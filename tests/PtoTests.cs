@@ -171,9 +171,7 @@ namespace Tests
             Phone.LongPickRow("lvList", 19);
             Assert.Equal(23, Waiting().Length);
             // a search that fails leaves the rows shown, and a tap opens the one it shows
-            await server.StopAsync();
-            Phone.Type("search_general", "ana");
-            Phone.DialogButton("positive");
+            await SearchOffline("ana");
             Phone.PickRow("lvList", 22);
             Assert.Empty(Phone.Crashes);
             AssertShows("txt_reason_detail TextView \"r19\"");
