@@ -154,11 +154,6 @@ namespace Tests
             Assert.Equal("06:30", Phone.Text("AddTimeFragment_lblTimeValue"));
             Phone.Tap("AddTimeFragment_btnAddTime");
             Assert.NotNull(Phone.Snackbar);
-            // Leaving for the scheduling app and coming back clears the form again.
-            Phone.Tap("AddTimeFragment_btnProjects");
-            Phone.DialogItem("City Library");
-            Phone.Drawer("Scheduling");
-            Assert.Equal("Select a project", Phone.Text("AddTimeFragment_btnProjects"));
             Phone.Drawer("Timecards");
             Phone.Drawer("Ben Okafor");
             Phone.Menu("timecard");

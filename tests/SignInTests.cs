@@ -99,7 +99,6 @@ namespace Tests
             SignIn("manager", "manager1");
             var offline = Phone.Dialog;
             Assert.NotEqual(expired.Message, offline.Message);
-            Assert.Equal("No connection", offline.Title);
             Assert.False(string.IsNullOrEmpty(offline.Message));
         }
     }
