@@ -376,9 +376,10 @@ namespace Selmevik.WebClient
         public async Task<List<AbsenceRequestListVM>> GetAbsencesRequestsListAsync(List<FilterGroup> filters, string name_or_id, int page, int maxPerPage)
         {
             string url = Utilities.CreateURLPaginationFilter("/api/employee/ecabsencerequestsapprove", name_or_id, page, maxPerPage);
-            if (filters != null && filters.Count(i => i != null) > 0 && Utilities.FormatFilterGroups(filters) != String.Empty)
+            string str = filters != null && filters.Count(i => i != null) > 0 ? Utilities.FormatFilterGroups(filters) : String.Empty;
+            if (str != String.Empty)
             {
-                url += "&" + Utilities.FormatFilterGroups(filters);
+                url += "&" + str;
             }
             return await GetRequestAbsencesRequestsListAsync(url);
         }
