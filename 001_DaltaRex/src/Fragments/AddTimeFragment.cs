@@ -383,10 +383,7 @@ namespace DaltaRex.Fragments
 		{
 			base.OnDestroy ();
 			HideKeyBoard ();
-			if (timer != null)
-			{
-				timer.Stop ();
-			}
+			timer?.Stop ();
 		}
 	}
 }
