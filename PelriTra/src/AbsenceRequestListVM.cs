@@ -40,13 +40,12 @@ namespace PelriTra
         public double RealHoursToRequest { 
             get {
                 
-                double strHoursPerDay = Double.Parse(this.HoursPerDay);
-                int datesCount = this.Dates_Count;
+                double hoursPerDay = Double.Parse(this.HoursPerDay);
 
                 // Derived on each read from the string fields and throws if either is not a
                 // number. With 8 available, 4 per day and 3 dates: 8 - 4*3 = -4, which means not
                 // enough time.
-                return Double.Parse(this.Hours_Available) - (strHoursPerDay * datesCount);
+                return Double.Parse(this.Hours_Available) - (hoursPerDay * this.Dates_Count);
             }
         }
 

@@ -27,7 +27,7 @@ namespace PelriTra{
 		/// minutes are zero-padded, so 8h05m prints "8:05".
 		/// </summary>
 		public static String TimeSpanToStringHours(System.TimeSpan value) {
-            int hours = Convert.ToInt32((value.Days * 24) + value.Hours);
+            int hours = (value.Days * 24) + value.Hours;
             // The sign is taken from the components, because Math.Abs removes it from the printed
             // numbers.
             return String.Format("{0}{1}:{2:00}", (value.Minutes < 0 || value.Hours < 0 || value.Days < 0) ? "-" : String.Empty, Math.Abs(hours), Math.Abs(value.Minutes));

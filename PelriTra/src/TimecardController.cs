@@ -244,7 +244,7 @@ namespace PelriTra
                 return false;
             }
             //if undo operation then calculate the correct status
-            if (status == -1)
+            if (status == (int)ENTimecardStatus.None)
             {
                 status = calculateStatusUndo(status);
             }

@@ -338,7 +338,7 @@ namespace PelriTra
                         }
                         else
                         {
-                                return new List<int>(); ;
+                                return new List<int>();
                         }
                 }
 

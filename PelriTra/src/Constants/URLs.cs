@@ -7,7 +7,7 @@ namespace PelriTra.Constants
     {
         public const string DateTimeURL = "/api/employee/timeserver";
         public const string TimeCardURL = "/api/employee/timecard";
-        public const string TimeCarEditdURL = "/api/employee/timecardedit";
+        public const string TimeCardEditURL = "/api/employee/timecardedit";
         public const string DetailedTimeCardURL = "/api/employee/detailedtimecard";
         public const string ClockInInfoURL = "/api/employee/clocking";
         public const string ClockInInfoTravelTimeURL = "/api/employee/traveltime";

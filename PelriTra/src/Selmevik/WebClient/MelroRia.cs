@@ -211,7 +211,7 @@ namespace Selmevik.WebClient
                     }
                     // 406 NotAcceptable is the out-of-range answer. It is not a success status, so
                     // container stays null and only the flags report the reason.
-                    if ((int)res.StatusCode == (int)HttpStatusCode.NotAcceptable)
+                    if (res.StatusCode == HttpStatusCode.NotAcceptable)
                     {
                         Utilities.PunchOutOfRange = true;
                         Utilities.ErrorOcurred = ErrorTypes.PunchOutOfRange;
@@ -300,7 +300,7 @@ namespace Selmevik.WebClient
             }
             if (res != null)
             {
-                if ((int)res.StatusCode == (int)HttpStatusCode.NotFound)
+                if (res.StatusCode == HttpStatusCode.NotFound)
                 {
                     // HttpHeaders.GetValues throws InvalidOperationException when the header is
                     // absent. This line is outside the try, so a 404 without the header propagates
@@ -356,7 +356,7 @@ namespace Selmevik.WebClient
                     // UserInfo; an empty body leaves success false.
                     success = Globals.LoggedInUserData != null;
                 }
-                else if ((int)res.StatusCode == (int)HttpStatusCode.Unauthorized)
+                else if (res.StatusCode == HttpStatusCode.Unauthorized)
                 {
                     ErrorDescription error = await res.Content.ReadAsAsync<ErrorDescription>();
                     Utilities.LoginErrorType = Utilities.GetLoginErrorType(error.Message);
@@ -834,8 +834,6 @@ namespace Selmevik.WebClient
         #region Schedule
         public async  Task<List<ScheduleReceiver>> GetScheduleAsync(DateTime startDate, DateTime endDate)
         {
-            List<ScheduleReceiver> scheduleReceived = new List<ScheduleReceiver>();
-            
             try
             {
                 Utilities.StartRequest();
@@ -866,7 +864,6 @@ namespace Selmevik.WebClient
 
         public async Task<List<PtoVM>> GetPtoAbsenceTypesAsync()
         {
-            List<PtoVM> absenceTypesList = new List<PtoVM>();
             try
             {
                 Utilities.StartRequest();
@@ -1132,7 +1129,7 @@ namespace Selmevik.WebClient
             };
             // Email templates are attached only for status 5; for any other status they are not
             // set.
-            if (status == 5)
+            if (status == (int)ENTimecardStatus.DisapprovedByManager)
             {
                 changer.EmailBodyTemplate = emailBodyTemplate;
                 changer.EmailSubjetTemplate = emailSubjectTemplate;
@@ -1231,7 +1228,7 @@ namespace Selmevik.WebClient
                         
                         return Globals.LoggedInUserData;
                     }
-                    else if ((int)res.StatusCode == (int)HttpStatusCode.Unauthorized)
+                    else if (res.StatusCode == HttpStatusCode.Unauthorized)
                     {
                         ErrorDescription error = await res.Content.ReadAsAsync<ErrorDescription>();
                         Utilities.LoginErrorType = Utilities.GetLoginErrorType(error.Message);
@@ -1260,7 +1257,7 @@ namespace Selmevik.WebClient
         {
             Utilities.StartRequest();
             HttpResponseMessage res = null;
-            SsoToken success = null;
+            SsoToken token = null;
             try
             {
                 using (HttpClient client = this.GetHttpClientWithToken())
@@ -1269,7 +1266,7 @@ namespace Selmevik.WebClient
                     res = await client.PostAsJsonAsync(Utilities.CreateURL("/api/employee/SSOToECScheduling"), tokenRequest);
                     if (res != null && res.IsSuccessStatusCode)
                     {
-                        success = await res.Content.ReadAsAsync<SsoToken>();
+                        token = await res.Content.ReadAsAsync<SsoToken>();
                     }
                 }
             }
@@ -1278,7 +1275,7 @@ namespace Selmevik.WebClient
                 Utilities.WorkWithResponseException(e);
                 throw e;
             }
-            return success;
+            return token;
         }
 
         /// <summary>
