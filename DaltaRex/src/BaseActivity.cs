@@ -254,14 +254,13 @@ namespace DaltaRex
 		internal string GetDeviceID()
 		{
 			// Falls back to ANDROID_ID when the telephony id is null or empty.
-			var address = ((global::Android.Telephony.TelephonyManager)GetSystemService (Context.TelephonyService)).DeviceId;
-			if (string.IsNullOrEmpty (address))
+			var deviceId = ((global::Android.Telephony.TelephonyManager)GetSystemService (Context.TelephonyService)).DeviceId;
+			if (string.IsNullOrEmpty (deviceId))
 			{
-				var id = Settings.Secure.GetString (ContentResolver, Settings.Secure.AndroidId);
-				return id;
+				return Settings.Secure.GetString (ContentResolver, Settings.Secure.AndroidId);
 			}
 
-			return address;
+			return deviceId;
 		}
 
 		private void ResetLocationServices()
@@ -395,16 +394,16 @@ namespace DaltaRex
 				{
 					
 					//The Houston is line0, Seabrook line1, Texas line2 etc
-					var addressLine1 = address.GetAddressLine(i);
+					var addressLine = address.GetAddressLine(i);
 		    
-					if (addressLine1 == null)
+					if (addressLine == null)
 					{
 						break;
 					}
 					// Trimming at both ends keeps the result free of a leading or trailing space
 					// after each join.
 					ret = ret.TrimEnd(' '); // Remove last space
-					ret = ret +' '+addressLine1 ;
+					ret = ret +' '+addressLine ;
 					ret = ret.TrimStart(' '); // Remove leading space
 					i++;
 				}
@@ -604,7 +603,7 @@ namespace DaltaRex
 		}
 
 		/// <summary>
-		/// The value -5 stands for no duration given, which makes dt 0 (Snackbar.LengthIndefinite);
+		/// The value -5 stands for no duration given, which makes dt 0 (Snackbar.LengthLong);
 		/// any other value, including the Snackbar length constants, is passed through.
 		/// </summary>
 		public void ShowMessageSnackbar(string message, string undoText, Action<View> action, string color = null, int duration = -5)

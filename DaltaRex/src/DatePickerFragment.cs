@@ -20,8 +20,7 @@ namespace DaltaRex {
         public override Dialog OnCreateDialog(Bundle savedInstanceState)
         {
             DateTime currently = DateTime.Now;
-            DatePickerDialog dialog = new DatePickerDialog(Activity, this, currently.Year, currently.Month -1, currently.Day);
-            return dialog;
+            return new DatePickerDialog(Activity, this, currently.Year, currently.Month -1, currently.Day);
         }
 
         public void OnDateSet(DatePicker view, int year, int monthOfYear, int dayOfMonth)

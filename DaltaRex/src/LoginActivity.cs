@@ -76,13 +76,13 @@ namespace DaltaRex
 						// Inputs stay disabled while the request is pending, so a second tap
 						// cannot start a parallel sign-in.
 						SetEnableState (false);
-						var communicated = await isUserAutenticated (company, userName, pass);
+						var authenticated = await isUserAutenticated (company, userName, pass);
 						// Re-enabling here, before the result is checked, leaves the form usable
 						// again on every failure path below.
 						SetEnableState (true);
 
 						//if user data is correct
-						if (communicated) {
+						if (authenticated) {
 							Insights.Identify (string.Format ("{0}_{1}", company, userName), null);
 
 							Utilities.InvalidToken = false;

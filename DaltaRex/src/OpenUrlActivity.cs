@@ -218,17 +218,15 @@ namespace DaltaRex
             byte[] randomBytes = new byte[32];
             rngCryptoServiceProvider.GetBytes(randomBytes);
 
-            string encryptedString = Convert.ToBase64String(randomBytes).TrimEnd('=').Replace('+', '-').Replace('/', '_');
-
-            return encryptedString;
+            return Convert.ToBase64String(randomBytes).TrimEnd('=').Replace('+', '-').Replace('/', '_');
         }
 
         private string GenerateHash(string value)
         {
-            using (var sha1 = SHA256.Create())
+            using (var sha256 = SHA256.Create())
             {
                 byte[] bytes = Encoding.UTF8.GetBytes(value);
-                byte[] hash = sha1.ComputeHash(bytes);
+                byte[] hash = sha256.ComputeHash(bytes);
 
                 return ConvertByteToHex(hash);
             }

@@ -57,15 +57,15 @@ namespace DaltaRex
 				notIntent.PutExtra(intent.GetStringExtra("reminder"), true);
 				PendingIntent pendInt = PendingIntent.GetActivity(context, 0, notIntent, PendingIntentFlags.CancelCurrent);
 
-			    var _notification = new Notification.Builder(context)
+			    var builder = new Notification.Builder(context)
 				.SetContentTitle(title)
 				.SetContentText(message)
 				.SetSmallIcon(Resource.Drawable.notification)
 				.SetDefaults(NotificationDefaults.All);
 
-				_notification.SetContentIntent(pendInt);
+				builder.SetContentIntent(pendInt);
 
-				var newNotification = _notification.Build();
+				var newNotification = builder.Build();
 				newNotification.Flags |= NotificationFlags.AutoCancel;
 
 				NotificationManager notificationManager = NotificationManager.FromContext(context);

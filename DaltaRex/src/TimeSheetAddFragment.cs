@@ -472,7 +472,7 @@ namespace DaltaRex
             return res;
         }
 
-        void io(object sender, DialogClickEventArgs e)
+        void SaveHours_Click(object sender, DialogClickEventArgs e)
         {
             int hours = nupHours.Value;
             int minutes = nupMinutes.Value;

@@ -377,7 +377,7 @@ namespace DaltaRex
                 this.ShowLoading(true);
 
                 // A missing note is sent as an empty string, never null.
-                string reason = notes != null && notes != null ? notes : string.Empty;
+                string reason = notes != null ? notes : string.Empty;
                 bool success = await this._timeSheetController.ChangeTimecardStatus((int)status, reason);
 
                 if (success)

@@ -44,7 +44,7 @@ namespace DaltaRex.Adapters
 				holder = new IdDescItemHolder();
 				convertView = context.LayoutInflater.Inflate (Resource.Layout.list_item_employee, null);
 				holder.LblMainText = convertView.FindViewById<TextView> (Resource.Id.lblMainText);
-				holder.LblSecondaryText = convertView.FindViewById<TextView> (Resource.Id.lblSecondaryText);;
+				holder.LblSecondaryText = convertView.FindViewById<TextView> (Resource.Id.lblSecondaryText);
                 holder.ImgvActionIndicator = convertView.FindViewById<ImageView>(Resource.Id.imgvActionIndicator);
 				convertView.Tag = holder;
 			} 

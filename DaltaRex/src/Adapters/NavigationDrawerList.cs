@@ -75,7 +75,7 @@ namespace DaltaRex.Adapters
 
 			if (convertView == null) 
 			{
-				convertView = ((Activity)context).LayoutInflater.Inflate (Resource.Layout.side_menu_row, null);
+				convertView = context.LayoutInflater.Inflate (Resource.Layout.side_menu_row, null);
 				NavigationDrawerItemHolder holder = new NavigationDrawerItemHolder()
 				{
 					Title = convertView.FindViewById<TextView> (Resource.Id.side_menu_row_title),

@@ -205,8 +205,8 @@ namespace DaltaRex.Adapters
                             }
                         }
 
-                        // This is a separate if, so a later matching branch overwrites the icon it
-                        // sets.
+                        // This if stands apart from the chain below; each status has its own value, so
+                        // at most one of them sets the icon.
                         if (log.Status == (int)ClockinStatusEnum.PendingApproveEdit)
                         {
                             imgProp.SetImageResource(Resource.Drawable.Edit_Phone_32x32);

@@ -184,8 +184,7 @@ namespace DaltaRex.Adapters
 
         private string DateToString(DateTime time)
         {
-            var result = time.ToString("hh:mm tt");
-            return result;
+            return time.ToString("hh:mm tt");
         }
     }
 }

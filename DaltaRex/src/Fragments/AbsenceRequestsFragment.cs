@@ -41,7 +41,7 @@ namespace DaltaRex.Fragments
       InitRefresh(_view, Resource.Id.pullToRefresh);
 
       _ltvAbsenceRequests.SetOnScrollListener(new OnScrollListener(this));
-      _ltvAbsenceRequests.ItemClick += lvEmployeesIn_ItemClick;
+      _ltvAbsenceRequests.ItemClick += lvAbsenceRequests_ItemClick;
       UseSearchMenu = true;
       return _view;
     }
@@ -67,7 +67,7 @@ namespace DaltaRex.Fragments
       await AddNewPage();
     }
 		
-		private void lvEmployeesIn_ItemClick(object sender, AdapterView.ItemClickEventArgs e)
+		private void lvAbsenceRequests_ItemClick(object sender, AdapterView.ItemClickEventArgs e)
 		{
 			ECExceptionManager.ECSetBackgroundColorClick(e);
 

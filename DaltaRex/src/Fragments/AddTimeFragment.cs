@@ -111,7 +111,7 @@ namespace DaltaRex.Fragments
 				// 1970-01-02 00:00 gives 86400000.
 				AddTimeData.Mls1970Date = Convert.ToInt64 ((PunchTime - new DateTime (1970, 1, 1)).TotalMilliseconds);
 				AddTimeData.UserIDs = selectedEmployessIDs;
-				MainActivity act = (MainActivity)this.MyActivity;
+				MainActivity act = this.MyActivity;
 				// The punch carries the device position and address, so nothing is sent when no
 				// position is obtained.
 				if (!await act.GetPositionAsync (30000)) 

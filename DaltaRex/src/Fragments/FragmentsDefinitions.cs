@@ -26,10 +26,10 @@ namespace DaltaRex.Fragments
 {
     class MyCustomMarkerPopupAdapter : Java.Lang.Object, GoogleMap.IInfoWindowAdapter
     {
-        Activity _layoutInflater;
-        public MyCustomMarkerPopupAdapter(Activity inflater)
+        Activity _activity;
+        public MyCustomMarkerPopupAdapter(Activity activity)
         {
-            _layoutInflater = inflater;
+            _activity = activity;
         }
 
         public Android.Views.View GetInfoWindow(Marker marker)
@@ -46,18 +46,18 @@ namespace DaltaRex.Fragments
         /// </summary>
         public Android.Views.View GetInfoContents(Marker marker)
         {
-            var info_window = new LinearLayout(_layoutInflater)
+            var info_window = new LinearLayout(_activity)
             {
                 Orientation = Orientation.Vertical
             };
 
-            var title = new TextView(_layoutInflater);
+            var title = new TextView(_activity);
             title.SetTextColor(Android.Graphics.Color.Black);
             title.Gravity = GravityFlags.Center;
             title.SetTypeface(null, Android.Graphics.TypefaceStyle.Bold);
             title.Text = marker.Title;
 
-            var txt_info = new TextView(_layoutInflater);
+            var txt_info = new TextView(_activity);
             txt_info.SetTextColor(Android.Graphics.Color.Gray);
             txt_info.Gravity = GravityFlags.Center;
             txt_info.Text = marker.Snippet;
@@ -134,11 +134,11 @@ namespace DaltaRex.Fragments
 
             // The position indexes _employees directly, so the adapter must be bound to this same
             // list in the same order.
-            var SelectedEmployeeId = _employees[e.Position];
+            var selectedEmployee = _employees[e.Position];
             var frag = new TimeSheetContainerFragment()
             {
-                SelectedEmployeeId = SelectedEmployeeId.EmployeeID,
-                employeeName= SelectedEmployeeId.FullName
+                SelectedEmployeeId = selectedEmployee.EmployeeID,
+                employeeName= selectedEmployee.FullName
             };
             MyActivity.ShowFragment(frag);
         }
@@ -179,15 +179,15 @@ namespace DaltaRex.Fragments
 
                 // currentPage is 1-based. It only advances after a successful call, so a failed
                 // request retries the same page next time.
-                var messages = await MelroRia.Client.GetTimeSheetEmployeesAsync(null, searchQuery, currentPage, pageSize);
+                var result = await MelroRia.Client.GetTimeSheetEmployeesAsync(null, searchQuery, currentPage, pageSize);
 
                 currentPage++;
                 // A short page marks the end. For example, with a pageSize of 20, a page of 13
                 // rows means no more requests until Refresh.
-                LastRowReached = (messages == null || messages.Count < pageSize);
+                LastRowReached = (result == null || result.Count < pageSize);
 
-                if (messages != null && messages.Count > 0)
-                    _employees.AddRange(messages);
+                if (result != null && result.Count > 0)
+                    _employees.AddRange(result);
 
                 // An empty page still counts as success, so the adapter is rebuilt and an empty
                 // search shows an empty list.
@@ -218,10 +218,10 @@ namespace DaltaRex.Fragments
                             // is replaced. Replacing the adapter would otherwise jump the list
                             // back to the top after each appended page.
                             int currentPosition = lvEmployees.FirstVisiblePosition;
-                            View lastItemView = lvEmployees.GetChildAt(0);
+                            View v = lvEmployees.GetChildAt(0);
                             // The offset is measured from inside the top padding, because
                             // SetSelectionFromTop measures from there as well.
-                            int top = (lastItemView == null) ? 0 : lastItemView.Top - lvEmployees.PaddingTop;
+                            int top = (v == null) ? 0 : v.Top - lvEmployees.PaddingTop;
                             lvEmployees.Adapter = new EmployeeSimpleListAdapter(base.Activity, _employees);
                             // Position 0 needs no restore, since a new adapter already starts at
                             // the top.
@@ -300,13 +300,12 @@ namespace DaltaRex.Fragments
 
         private async Task getTimeCard()
         {
-            var tcTotals = await MelroRia.Client.GetTimeSheetTotalsdAsync(new TimeSheetTotalFilter()
+            _timeCard = await MelroRia.Client.GetTimeSheetTotalsdAsync(new TimeSheetTotalFilter()
             {
                 Desviation = this.position,
                 EmployeeId = this.EmployeeId,
                 IsEmployee= !this.MyActivity.IsAdminView
             });
-            _timeCard = tcTotals;
             // The error is read from shared static state after the call, so it reflects whatever
             // request set it most recently.
             if (Utilities.ErrorOcurred != ErrorTypes.None)

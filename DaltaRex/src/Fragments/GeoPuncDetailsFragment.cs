@@ -181,9 +181,7 @@ namespace DaltaRex.Fragments
                     Period = currentPos
                 };
 
-                var var = await MelroRia.Client.GetGeoPunchListAsync(filter);
-
-                return var;
+                return await MelroRia.Client.GetGeoPunchListAsync(filter);
             }
             catch (Exception ex)
             {

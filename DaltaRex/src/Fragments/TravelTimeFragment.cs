@@ -249,8 +249,7 @@ namespace DaltaRex.Fragments
                 // before it is resent.
                 if (resp == 0)
                 {
-                    var x = GeolocationFromServer != null ? GeolocationFromServer.GeolocationList : null;
-                    this.showListGeolocation(punch, x);
+                    this.showListGeolocation(punch, GeolocationFromServer != null ? GeolocationFromServer.GeolocationList : null);
                     return;
                 }
                 else if (resp > 0) //OK
@@ -627,7 +626,7 @@ namespace DaltaRex.Fragments
                 {
 
                     var minutes = valueReminderList[ev.Which];
-                    var mls = minutes * 60 * 1000;
+                    var mls = minutes * MINUTES_TO_MILISECONDS;
 
                     if (mls > 0)
                     {

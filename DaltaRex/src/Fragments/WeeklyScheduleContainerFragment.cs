@@ -340,13 +340,13 @@ namespace DaltaRex.Fragments
             // full gray.
             lblRegHours.SetTextColor(string.IsNullOrEmpty(_timeCard.TotalRegular) || _timeCard.TotalRegular.Trim() == "00:00" ? colorIsNotLink : colorIsLink);
 
-            lblOvertime.Text = string.IsNullOrEmpty(_timeCard.TotalOT) ? "00:00" : _timeCard.TotalOT.Trim(); ;
+            lblOvertime.Text = string.IsNullOrEmpty(_timeCard.TotalOT) ? "00:00" : _timeCard.TotalOT.Trim();
             lblOvertime.SetTextColor(string.IsNullOrEmpty(_timeCard.TotalOT) || _timeCard.TotalOT.Trim() == "00:00" ? colorIsNotLink : colorIsLink);
 
             lblVacation.Text = string.IsNullOrEmpty(_timeCard.TotalVacation) ? "00:00" : _timeCard.TotalVacation;
             lblVacation.SetTextColor(string.IsNullOrEmpty(_timeCard.TotalVacation) || _timeCard.TotalVacation.Trim() == "00:00" ? colorIsNotLink : colorIsLink);
 
-            lblSick.Text = string.IsNullOrEmpty(_timeCard.TotalSick) ? "00:00" : _timeCard.TotalSick.Trim(); ;
+            lblSick.Text = string.IsNullOrEmpty(_timeCard.TotalSick) ? "00:00" : _timeCard.TotalSick.Trim();
             lblSick.SetTextColor
                 (string.IsNullOrEmpty(_timeCard.TotalSick) || _timeCard.TotalSick.Trim() == "00:00" ? colorIsNotLink : colorIsLink);
 

@@ -50,13 +50,13 @@ namespace DaltaRex.Listeners
 				{
 					owner.CaptureStillPicture();
 				}
-				else if ((((int)ControlAFState.FocusedLocked) == ((Java.Lang.Number)afState).IntValue()) ||
-					(((int)ControlAFState.NotFocusedLocked) == ((Java.Lang.Number)afState).IntValue()))
+				else if ((((int)ControlAFState.FocusedLocked) == afState.IntValue()) ||
+					(((int)ControlAFState.NotFocusedLocked) == afState.IntValue()))
 				{
 					
 					var aeState = (Java.Lang.Integer)result.Get(CaptureResult.ControlAeState);
 					// A null AE state is treated like Converged.
-					if (aeState == null || ((Java.Lang.Number)aeState).IntValue() == ((int)ControlAEState.Converged))
+					if (aeState == null || aeState.IntValue() == ((int)ControlAEState.Converged))
 					{
 						owner.mState = Camera2BasicFragment.STATE_PICTURE_TAKEN;
 						owner.CaptureStillPicture();
@@ -73,8 +73,8 @@ namespace DaltaRex.Listeners
 			var aeStateNew = (Java.Lang.Integer)result.Get(CaptureResult.ControlAeState);
 			// Precapture or flash-required means the precapture sequence has started. The next
 			// state waits for AE to leave precapture.
-			if (aeStateNew == null || ((Java.Lang.Number)aeStateNew).IntValue() == ((int)ControlAEState.Precapture) ||
-				((Java.Lang.Number)aeStateNew).IntValue() == ((int)ControlAEState.FlashRequired))
+			if (aeStateNew == null || aeStateNew.IntValue() == ((int)ControlAEState.Precapture) ||
+				aeStateNew.IntValue() == ((int)ControlAEState.FlashRequired))
 			{
 				owner.mState = Camera2BasicFragment.STATE_WAITING_NON_PRECAPTURE;
 			}
@@ -85,7 +85,7 @@ namespace DaltaRex.Listeners
 			var aeStateNonPre = (Java.Lang.Integer)result.Get(CaptureResult.ControlAeState);
 			// Capture once AE has left precapture or reports no state. The switch has no case for
 			// STATE_PICTURE_TAKEN, so setting it first stops later results from capturing again.
-			if (aeStateNonPre == null || ((Java.Lang.Number)aeStateNonPre).IntValue() != ((int)ControlAEState.Precapture))
+			if (aeStateNonPre == null || aeStateNonPre.IntValue() != ((int)ControlAEState.Precapture))
 			{
 				owner.mState = Camera2BasicFragment.STATE_PICTURE_TAKEN;
 				owner.CaptureStillPicture();

@@ -27,10 +27,10 @@ namespace System
 		{
 			var exceptType = ex.GetType ();
 			// Exact type match, so subclasses of HttpRequestException are still reported.
-			var isHttpResponseException = exceptType == typeof(HttpRequestException);
+			var isHttpRequestException = exceptType == typeof(HttpRequestException);
 			try
 			{
-				if (!isHttpResponseException)
+				if (!isHttpRequestException)
 				{
 					ReportToXamarin (ex, text);
 				}
@@ -89,7 +89,7 @@ namespace System
 		private static string ErrorToStringSimple(Exception ex)
 		{
 			var exceptType = ex.GetType ();
-			var isHttpResponseException = exceptType == typeof(HttpRequestException);
+			var isHttpRequestException = exceptType == typeof(HttpRequestException);
 			// Month/day with a 12-hour clock, e.g. "03/07 02:15:09 PM"; there is no year and no
 			// 24-hour time.
 			var date = DateTime.Now.ToString ("MM/dd hh:mm:ss tt");
@@ -99,7 +99,7 @@ namespace System
 
 			// Labels the source by type alone: HttpRequestException counts as "Server", anything
 			// else as "Mobile".
-			var device = isHttpResponseException ? "Server" : "Mobile";
+			var device = isHttpRequestException ? "Server" : "Mobile";
 
 			string textError = string.Empty;
 			textError += " \n";
