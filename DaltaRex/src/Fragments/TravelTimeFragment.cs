@@ -420,17 +420,17 @@ namespace DaltaRex.Fragments
 
             // The first tick is shortened by the current millisecond part. For example, at .250 s
             // the first interval is 59750 ms.
-            this.timer = new Timer(DaltaRex.Fragments.TravelTimeFragment.MINUTES_TO_MILISECONDS - DateTime.Now.Millisecond);
+            this.timer = new Timer(MINUTES_TO_MILISECONDS - DateTime.Now.Millisecond);
             this.lastTime = DateTime.Now;
 
             this.timer.Elapsed += delegate(object o, ElapsedEventArgs e)
             {
                 // After the first tick, every interval is a full 60000 ms.
-                this.timer.Interval = DaltaRex.Fragments.TravelTimeFragment.MINUTES_TO_MILISECONDS;//60 sec
+                this.timer.Interval = MINUTES_TO_MILISECONDS;//60 sec
                 // Each tick moves the captured server-based time forward by one minute, corrected by
                 // how far the tick came from a minute after the last one.
                 baseTime = baseTime.AddMinutes(1);
-                var ms = (DateTime.Now - lastTime).TotalMilliseconds - DaltaRex.Fragments.TravelTimeFragment.MINUTES_TO_MILISECONDS;
+                var ms = (DateTime.Now - lastTime).TotalMilliseconds - MINUTES_TO_MILISECONDS;
                 baseTime = baseTime.AddMilliseconds(ms);
                 this.lastTime = DateTime.Now;
 
@@ -664,8 +664,8 @@ namespace DaltaRex.Fragments
                 this._preference.PutInt("pref_key_is_punch_reminder_minutes", minutes);
 
                 // For example, 1 h 30 min gives 3600000 + 1800000 = 5400000 ms.
-                hours = hours * DaltaRex.Fragments.TravelTimeFragment.HOURS_TO_MILISECONDS;
-                minutes = minutes * DaltaRex.Fragments.TravelTimeFragment.MINUTES_TO_MILISECONDS;
+                hours = hours * HOURS_TO_MILISECONDS;
+                minutes = minutes * MINUTES_TO_MILISECONDS;
 
                 var period = hours + minutes;
 
